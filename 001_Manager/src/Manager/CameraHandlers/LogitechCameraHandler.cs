@@ -1,0 +1,152 @@
+using AForge.Video;
+using AForge.Video.DirectShow;
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+
+namespace Manager.CameraHandlers
+{
+    /// <summary>
+    /// Singleton around the first DirectShow video input device, reached through AForge.
+    /// </summary>
+    public class LogitechCameraHandler
+    {
+        private static readonly Lazy<LogitechCameraHandler> _instance = new Lazy<LogitechCameraHandler>(() => new LogitechCameraHandler(), true);
+        public static LogitechCameraHandler Instance => _instance.Value;
+
+        private FilterInfoCollection videoDevices;
+        private VideoCaptureDevice videoDevice;
+        private VideoCapabilities[] videoCapabilities;
+
+        private Bitmap currentFrame;
+        private Bitmap snapshotFrame;
+
+        private Stopwatch frameStopwatch;
+        private int frameCount = 0;
+        private double currentFps = 0;
+
+        public event Action<Bitmap> OnFrameReceived;
+        public event Action<Bitmap> OnSnapshot;
+        public event Action<double> OnFpsUpdated;
+
+        private LogitechCameraHandler()
+        {
+            frameStopwatch = new Stopwatch();
+        }
+
+        public CameraHandlerResult Connect()
+        {
+            // Only the first device found is used.
+            videoDevices = new FilterInfoCollection(FilterCategory.VideoInputDevice);
+
+            if (videoDevices.Count == 0)
+                return new CameraHandlerResult { Success = false, Data = null, Message = "Webcam bulunamadı" };
+
+            videoDevice = new VideoCaptureDevice(videoDevices[0].MonikerString);
+
+            videoCapabilities = videoDevice.VideoCapabilities;
+
+            if (videoCapabilities != null && videoCapabilities.Length > 0)
+            {
+
+                // Only a 1280x720 capability is accepted, and a camera without one fails to
+                // connect. If the device reports no capabilities at all, Connect still succeeds
+                // but NewFrame is never subscribed, so no frames reach the events.
+                videoDevice.VideoResolution = videoCapabilities.FirstOrDefault(f => f.FrameSize.Width == 1280 && f.FrameSize.Height == 720);
+
+                if (videoDevice.VideoResolution == null)
+                    return new CameraHandlerResult { Success = false, Data = null, Message = "Webcam canlı yayın çözünürlüğü bulunamadı" };
+
+                videoDevice.NewFrame += VideoSource_NewFrame;
+            }
+
+            return new CameraHandlerResult { Success = true, Data = null, Message = "" };
+        }
+
+        public CameraHandlerResult Disconnect()
+        {
+            // Before Connect, this method and the other calls report success with a "not
+            // connected" message rather than failing.
+            if (videoDevice == null)
+                return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
+
+            // WaitForStop blocks until the capture thread has ended, so no NewFrame can arrive
+            // after the handler is removed.
+            videoDevice.SignalToStop();
+            videoDevice.WaitForStop();
+            videoDevice.Source = null;
+            videoDevice.NewFrame -= VideoSource_NewFrame;
+
+            return new CameraHandlerResult { Success = true, Data = null, Message = "" };
+        }
+
+        public CameraHandlerResult StartLiveView()
+        {
+            if (videoDevice == null)
+                return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
+
+            videoDevice.Start();
+
+            return new CameraHandlerResult { Success = true, Data = null, Message = "" };
+        }
+
+        public CameraHandlerResult StopLiveView()
+        {
+            if (videoDevice == null)
+                return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
+
+            videoDevice.Stop();
+
+            return new CameraHandlerResult { Success = true, Data = null, Message = "" };
+        }
+
+        public CameraHandlerResult TakePhoto()
+        {
+            if (videoDevice == null)
+                return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
+
+            // OnSnapshot is raised synchronously with the latest frame. If no frame has arrived
+            // yet, nothing is raised and success is still returned.
+            if (snapshotFrame != null)
+                OnSnapshot?.Invoke(snapshotFrame);
+
+            return new CameraHandlerResult { Success = true, Data = null, Message = "" };
+        }
+
+        /// <summary>
+        /// Runs on AForge's capture thread. The event's frame belongs to AForge and is disposed
+        /// after the handlers return, so it is copied first.
+        /// </summary>
+        public void VideoSource_NewFrame(object sender, NewFrameEventArgs eventArgs)
+        {
+            currentFrame = new Bitmap(eventArgs.Frame);
+
+            // A 1280x720 frame becomes 720x1280 after this rotation.
+            if (currentFrame.Width > currentFrame.Height)
+                currentFrame.RotateFlip(RotateFlipType.Rotate90FlipNone);
+
+            // A separate copy for TakePhoto, so OnFrameReceived handlers never share the bitmap
+            // that OnSnapshot hands out.
+            snapshotFrame = new Bitmap(currentFrame);
+
+            OnFrameReceived?.Invoke(currentFrame);
+        }
+
+        public void RotateImageIfNeeded(string filePath)
+        {
+            using (var image = new Bitmap(filePath))
+            {
+                if (image.Width > image.Height)
+                {
+                    image.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                }
+
+                using (var rotatedImage = (Bitmap)image.Clone())
+                {
+                    rotatedImage.Save(filePath);
+                }
+            }
+        }
+    }
+}

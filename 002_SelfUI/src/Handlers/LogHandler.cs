@@ -1,0 +1,72 @@
+using NLog;
+using SelfUI.ViewModel;
+using System;
+using System.Threading.Tasks;
+using Telegram.Bot;
+using Telegram.Bot.Types;
+using Telegram.Bot.Types.Enums;
+using Telegram.Bot.Types.ReplyMarkups;
+
+namespace SelfUI.Handlers
+{
+    public static class LogHandler
+    {
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+        private static readonly TelegramBotClient bot = new TelegramBotClient("TELEGRAM_BOT_TOKEN");
+        /// <summary>
+        /// Always writes content at Info level. Only when telegram is true does it also store a
+        /// call-center log and post to the group's chat.
+        /// </summary>
+        public static void Log(string content, bool telegram = false)
+        {
+            logger.Info(content);
+            if (telegram)
+            {
+                string groupId = string.Empty;
+                // A group not listed here leaves groupId empty.
+                switch (MainViewModel.Instance.Device.Group)
+                {
+                    case Enums.GROUP_TYPES.FENMERIX:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.OBSANOR:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.VELVALIN:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.ATTRACTIVE:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.BELSAVIA:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.RED:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.GLOVE:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                    case Enums.GROUP_TYPES.SYLARIO:
+                        groupId = "TELEGRAM_CHAT_ID";
+                        break;
+                }
+                // Sent with HTML parse mode, so content and the device name are read as HTML
+                // markup.
+                string TelegramBotInformationMessage = $"<strong><strong> &#x1F4A5 INFORMATION &#x1F4A5 </strong></strong>\n" +
+                    $"<strong>CIHAZ : {MainViewModel.Instance.Device.DeviceName} </strong >\n" +
+                    $"<strong>MESAJ: {content} </strong >\n" +
+                    $"<strong>ANYDESK: {AnydeskHandler.GetAnydeskId()} </strong >\n" +
+                    $"<strong>TARIH : {DateTime.Now.ToString()} </strong >\n\n";
+                // Runs synchronously before the chat message is queued.
+                DatabaseHandler.AddCallCenterLog(MainViewModel.Instance.Device.DeviceName, content);
+                // Fire-and-forget. Log returns without waiting, and any failure from the send is
+                // not seen by the caller.
+                _ = Task.Run(async () =>
+                    {
+                        await bot.SendTextMessageAsync(chatId: groupId, text: TelegramBotInformationMessage, parseMode: ParseMode.Html);
+                    });
+            }
+        }
+    }
+}
