@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using SelfUI.ViewModel;
-using static SelfUI.Classes.DllImports;
 using Point = System.Drawing.Point;
 using Brush = System.Drawing.Brush;
 using Brushes = System.Drawing.Brushes;

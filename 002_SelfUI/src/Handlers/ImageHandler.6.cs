@@ -9,7 +9,7 @@ using System.Text;
 using SelfUI.Models;
 using SelfUI.ViewModel;
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 
 namespace SelfUI.Handlers
 {

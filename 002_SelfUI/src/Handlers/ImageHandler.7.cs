@@ -2,7 +2,7 @@ using AForge.Imaging;
 using SelfUI.Models;
 using SelfUI.ViewModel;
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -7,13 +7,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Manager;
 using Newtonsoft.Json.Linq;
 using QRCoder;
 using SelfUI.Models;
 using SelfUI.ViewModel;
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 
 namespace SelfUI.Handlers
 {

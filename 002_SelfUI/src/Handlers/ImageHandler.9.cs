@@ -1,4 +1,3 @@
-using PoseidonAspects.Logger.DI.NLog;
 using QRCoder;
 using SelfUI.Models;
 using SelfUI.ViewModel;

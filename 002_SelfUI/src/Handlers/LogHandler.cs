@@ -64,7 +64,7 @@ namespace SelfUI.Handlers
                 // not seen by the caller.
                 _ = Task.Run(async () =>
                     {
-                        await bot.SendTextMessageAsync(chatId: groupId, text: TelegramBotInformationMessage, parseMode: ParseMode.Html);
+                        await bot.SendMessage(chatId: groupId, text: TelegramBotInformationMessage, parseMode: ParseMode.Html);
                     });
             }
         }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using WindowsFirewallHelper;
-using WindowsFirewallHelper.Addresses;
 
 namespace SelfUI.Handlers
 {

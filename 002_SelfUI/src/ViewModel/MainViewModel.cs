@@ -30,7 +30,6 @@ using SelfUI.Handlers;
 using SelfUI.Models;
 using SelfUI.Utilities;
 using SelfUI.View;
-using static SelfUI.Handlers.FileHandler;
 
 namespace SelfUI.ViewModel
 {
@@ -312,6 +311,8 @@ namespace SelfUI.ViewModel
 				OnPropertyChanged(nameof(CurrentPage));
 			}
 		}
+		public string QRUrl => throw new NotImplementedException("Print sheets");
+		public string QRPreview => throw new NotImplementedException("Print sheets");
 		public DeviceModel Device
 		{
 			get { return _device; }
@@ -2168,7 +2169,7 @@ namespace SelfUI.ViewModel
 					CameraHandlerResult result = CanonCameraHandler.Instance.Connect();
 					if (!result.Success)
 					{
-						LogHandler.Log(result.Message ?? "", isCritical: true);
+						LogHandler.Log(result.Message ?? "", telegram: true);
 						return false;
 					}
 					CanonCameraHandler.Instance.MainCamera.DownloadReady += MainCamera_DownloadReady;
@@ -2180,7 +2181,7 @@ namespace SelfUI.ViewModel
 					CameraHandlerResult logitech_result = LogitechCameraHandler.Instance.Connect();
 					if (!logitech_result.Success)
 					{
-						LogHandler.Log(logitech_result.Message ?? "", isCritical: true);
+						LogHandler.Log(logitech_result.Message ?? "", telegram: true);
 						return false;
 					}
 					LogitechCameraHandler.Instance.OnFrameReceived += Instance_OnFrameReceived;
@@ -2654,7 +2655,7 @@ namespace SelfUI.ViewModel
 						};
 						RaspberryResult rasp = RaspberryHandler.Send(lights);
 						if (!rasp.Success)
-							LogHandler.Log(rasp.Message ?? "", isCritical: true);
+							LogHandler.Log(rasp.Message ?? "", telegram: true);
 						break;
 					case LIGHT_TYPES.ARDUINO:
 						lights = new List<Tuple<int, int>>

@@ -1,6 +1,6 @@
 using ArduinoUploader;
 using ArduinoUploader.Hardware;
-using Manager.LogHandlers;
+using SelfUI.Handlers;
 using Solid.Arduino;
 using Solid.Arduino.Firmata;
 using System;

@@ -1,4 +1,4 @@
-using Manager.LogHandlers;
+using SelfUI.Handlers;
 using System;
 using System.Drawing;
 

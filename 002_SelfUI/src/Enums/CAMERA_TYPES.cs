@@ -1,0 +1,8 @@
+namespace SelfUI.Enums
+{
+    public enum CAMERA_TYPES
+    {
+        CANON,
+        LOGITECH,
+    }
+}

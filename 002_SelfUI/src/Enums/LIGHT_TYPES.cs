@@ -1,0 +1,8 @@
+namespace SelfUI.Enums
+{
+    public enum LIGHT_TYPES
+    {
+        RASPI,
+        ARDUINO,
+    }
+}

@@ -1,0 +1,29 @@
+namespace SelfUI.Enums
+{
+    public enum MENU_TYPES
+    {
+        POLACARD,
+        MOMO,
+        MINECRAFT,
+        PASSPHOTO,
+        CINEDATE,
+        PHOTOROLL,
+        CHILDREN,
+        FOURCUT,
+        RETROFILM,
+        LOVECARD,
+        POSTCARD,
+        BOOKMARK,
+        MAGAZINE,
+        OSCAR,
+        HEIDI,
+        MAGIC_MOTHER,
+        PHOTODATE,
+        CARIBOU_STYLE,
+        BURGER_KING,
+        LIKE_US,
+        LEGO,
+        F1,
+        SUPERMAN,
+    }
+}

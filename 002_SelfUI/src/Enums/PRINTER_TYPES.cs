@@ -1,0 +1,8 @@
+namespace SelfUI.Enums
+{
+    public enum PRINTER_TYPES
+    {
+        DNP,
+        KODAK,
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelfUI.Enums
+{
+    public enum SOUND_TYPE
+    {
+        CLICK,
+        CAMERA,
+        SHUTTER,
+        PRINT,
+        CASH,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelfUI.Models
+{
+    public class GalleryModel
+    {
+        public string Phone { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace SelfUI.View
+{
+    // Code-only placeholder; the "Start and screens" issue replaces it with its XAML view.
+    public class AcceptPaymentPopup : Window
+    {
+    }
+}
