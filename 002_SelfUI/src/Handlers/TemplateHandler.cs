@@ -13,6 +13,9 @@ namespace SelfUI.Handlers
 {
     public static class TemplateHandler
     {
+        // The FTP server that holds the colours and the menus' template files.
+        private static string FtpServer => System.Configuration.ConfigurationManager.AppSettings["FtpServer"];
+
         #region Public Methods
 
         [LogAspect]
@@ -293,7 +296,7 @@ namespace SelfUI.Handlers
         [LogAspect]
         private static void InitializePallets(List<MenuModel> menuModels)
         {
-            string ftpServerIP = "ftp://203.0.113.10/colors.txt";
+            string ftpServerIP = $"{FtpServer}colors.txt";
             string ftpUserName = "FTP_USERNAME";
             string ftpPassword = "FTP_PASSWORD";
 
@@ -363,7 +366,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"ftp://203.0.113.10/{menuModel.Name}/Previews/";
+                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Previews/";
                 string ftpUserName = "FTP_USERNAME";  // FTP username
                 string ftpPassword = "FTP_PASSWORD";  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Previews");
@@ -457,7 +460,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"ftp://203.0.113.10/{menuModel.Name}/Prints/";
+                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Prints/";
                 string ftpUserName = "FTP_USERNAME";  // FTP username
                 string ftpPassword = "FTP_PASSWORD";  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Prints");
@@ -552,7 +555,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"ftp://203.0.113.10/{menuModel.Name}/stickers/";
+                string ftpServerIP = $"{FtpServer}{menuModel.Name}/stickers/";
                 string ftpUserName = "FTP_USERNAME";  // FTP username
                 string ftpPassword = "FTP_PASSWORD";  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Stickers");
@@ -646,7 +649,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"ftp://203.0.113.10/{menuModel.Name}/Liveviews/";
+                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Liveviews/";
                 string ftpUserName = "FTP_USERNAME";  // FTP username
                 string ftpPassword = "FTP_PASSWORD";  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Liveviews");
@@ -743,7 +746,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"ftp://203.0.113.10/{menuModel.Name}/Layers/";
+                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Layers/";
                 string ftpUserName = "FTP_USERNAME";  // FTP username
                 string ftpPassword = "FTP_PASSWORD";  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Layers");
