@@ -1,9 +1,12 @@
-// Stand-in for AForge.Video and AForge.Video.DirectShow (webcam). Declarations only until the
-// "Cameras" issue.
+// Stand-in for AForge.Video and AForge.Video.DirectShow, with a webcam behind it. One video input
+// device is listed only while the environment variable SELFUI_WEBCAM names it; once started it
+// sends generated frames of the chosen resolution (640x480, 1280x720 or 1920x1080) until stopped.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.Threading;
 
 namespace AForge.Video
 {
@@ -25,29 +28,85 @@ namespace AForge.Video.DirectShow
 
     public class FilterInfo
     {
-        public string MonikerString { get; set; }
+        public FilterInfo(string monikerString) { MonikerString = monikerString; }
+        public string MonikerString { get; }
     }
 
     public class FilterInfoCollection : ReadOnlyCollection<FilterInfo>
     {
-        public FilterInfoCollection(Guid category) : base(new List<FilterInfo>()) => throw new NotImplementedException("Cameras");
+        public FilterInfoCollection(Guid category) : base(Devices(category)) { }
+
+        private static List<FilterInfo> Devices(Guid category)
+        {
+            var devices = new List<FilterInfo>();
+            string name = Environment.GetEnvironmentVariable("SELFUI_WEBCAM");
+            if (category == FilterCategory.VideoInputDevice && !string.IsNullOrEmpty(name))
+                devices.Add(new FilterInfo(name));
+            return devices;
+        }
     }
 
     public class VideoCapabilities
     {
-        public Size FrameSize { get; set; }
+        public VideoCapabilities(int width, int height) { FrameSize = new Size(width, height); }
+        public Size FrameSize { get; }
     }
 
     public class VideoCaptureDevice
     {
-        public VideoCaptureDevice(string deviceMoniker) => throw new NotImplementedException("Cameras");
-        public VideoCapabilities[] VideoCapabilities { get; set; }
+        private Thread thread;
+        private ManualResetEvent stopEvent;
+
+        public VideoCaptureDevice(string deviceMoniker)
+        {
+            Source = deviceMoniker;
+        }
+
+        public VideoCapabilities[] VideoCapabilities { get; } =
+            { new VideoCapabilities(640, 480), new VideoCapabilities(1280, 720), new VideoCapabilities(1920, 1080) };
         public VideoCapabilities VideoResolution { get; set; }
         public string Source { get; set; }
         public event AForge.Video.NewFrameEventHandler NewFrame;
-        public void Start() => throw new NotImplementedException("Cameras");
-        public void Stop() => throw new NotImplementedException("Cameras");
-        public void SignalToStop() => throw new NotImplementedException("Cameras");
-        public void WaitForStop() => throw new NotImplementedException("Cameras");
+
+        public void Start()
+        {
+            if (thread != null && thread.IsAlive)
+                return;
+            Size size = (VideoResolution ?? VideoCapabilities[0]).FrameSize;
+            ManualResetEvent stop = stopEvent = new ManualResetEvent(false);
+            thread = new Thread(() => Capture(size, stop)) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void SignalToStop() => stopEvent?.Set();
+
+        public void WaitForStop()
+        {
+            if (thread != null && thread != Thread.CurrentThread)
+                thread.Join();
+        }
+
+        public void Stop()
+        {
+            SignalToStop();
+            WaitForStop();
+        }
+
+        // The frame is disposed once the handlers return, so handlers copy what they keep.
+        private void Capture(Size size, ManualResetEvent stop)
+        {
+            for (int n = 0; !stop.WaitOne(100); n++)
+            {
+                using (var frame = new Bitmap(size.Width, size.Height, PixelFormat.Format24bppRgb))
+                {
+                    using (Graphics g = Graphics.FromImage(frame))
+                    {
+                        g.Clear(Color.FromArgb(90, 60 + n * 13 % 160, 40));
+                        g.FillRectangle(Brushes.White, n * 31 % size.Width, size.Height / 4, size.Height / 4, size.Height / 2);
+                    }
+                    NewFrame?.Invoke(this, new AForge.Video.NewFrameEventArgs(frame));
+                }
+            }
+        }
     }
 }

@@ -2197,6 +2197,9 @@ namespace SelfUI.ViewModel
 		[LogAspect]
 		public void Settings()
 		{
+			// Only the Canon camera takes the device's camera settings.
+			if (Device.Camera.Type == CAMERA_TYPES.CANON)
+				CanonCameraHandler.Instance.Settings(Device.Camera.AEMode, Device.Camera.AvFNumber, Device.Camera.IsoMode, Device.Camera.WhiteBalanceMode, Device.Camera.ExposureCompMode, Device.Camera.ImageQualityMode, Device.Camera.PictureStyleMode);
 		}
 		[LogAspect]
 		public void CloseSession()
