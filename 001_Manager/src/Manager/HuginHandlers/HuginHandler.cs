@@ -1,9 +1,16 @@
+using SelfUI.Handlers;
+using Stubs.Payments;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace Manager.HuginHandlers
 {
+    /// <summary>
+    /// Drives the Hugin card terminal. ConnectAsync raises Connected, EndOfDay raises
+    /// EndOfDayCompleted, SaleAsync reports through PaymentHandler; terminal errors go to
+    /// ExceptionHandler.
+    /// </summary>
     public static class HuginHandler
     {
         public static bool IsConnected { get; set; }
@@ -12,10 +19,99 @@ namespace Manager.HuginHandlers
         public static event EventHandler<ExceptionModel> ExceptionHandler;
         public static event EventHandler EndOfDayCompleted;
 
-        public static void Init() => throw new NotImplementedException("Payments");
-        public static Task ConnectAsync(CancellationToken cancellationToken) => throw new NotImplementedException("Payments");
-        public static void EndOfDay() => throw new NotImplementedException("Payments");
-        public static void Disconnect() => throw new NotImplementedException("Payments");
+        private static HuginTerminal _terminal;
+
+        /// <summary>Starts afresh: closes any connection and drops the handlers attached before.</summary>
+        [LogAspect]
+        public static void Init()
+        {
+            Disconnect();
+            Connected = null;
+            PaymentHandler = null;
+            ExceptionHandler = null;
+            EndOfDayCompleted = null;
+        }
+
+        public static async Task ConnectAsync(CancellationToken cancellationToken)
+        {
+            _terminal = await Task.Run(() =>
+            {
+                HuginTerminal terminal = HuginTerminal.Find();
+                if (terminal == null)
+                    throw new InvalidOperationException("Hugin POS cihazı bulunamadı.");
+                terminal.Open();
+                return terminal;
+            }, cancellationToken);
+            IsConnected = true;
+            Connected?.Invoke(null, EventArgs.Empty);
+        }
+
+        [LogAspect]
+        public static void EndOfDay()
+        {
+            try
+            {
+                if (!IsConnected || _terminal == null)
+                    throw new InvalidOperationException("Hugin POS cihazı bağlı değil.");
+                _terminal.EndOfDay();
+                EndOfDayCompleted?.Invoke(null, EventArgs.Empty);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler?.Invoke(null, new ExceptionModel { Exception = ex });
+            }
+        }
+
+        [LogAspect]
+        public static void Disconnect()
+        {
+            _terminal?.Close();
+            _terminal = null;
+            IsConnected = false;
+        }
+
+        /// <summary>
+        /// Starts a card sale for the amount and raises PaymentHandler with its outcome. An error
+        /// is raised through ExceptionHandler and reported as a failed payment.
+        /// </summary>
+        public static async Task SaleAsync(double amount)
+        {
+            HuginPaymentResult result;
+            try
+            {
+                // The first connection of the day runs the end of day, which disconnects again,
+                // so a sale connects at most twice.
+                for (int attempt = 0; attempt < 2 && !IsConnected; attempt++)
+                    await ConnectAsync(CancellationToken.None);
+                if (!IsConnected || _terminal == null)
+                    throw new InvalidOperationException("Hugin POS cihazı bağlı değil.");
+
+                HuginTerminal terminal = _terminal;
+                HuginSale sale = await Task.Run(() => terminal.Sale((decimal)amount));
+                result = new HuginPaymentResult
+                {
+                    IsSuccess = sale.Approved,
+                    PayResult = $"{sale.ResponseCode} {sale.Message}",
+                    Card = sale.MaskedCard,
+                    TerminalId = sale.TerminalId,
+                    BatchNo = sale.BatchNo.ToString(),
+                    StanNo = sale.Stan.ToString(),
+                    AuthorizationCode = sale.AuthorizationCode,
+                    Date = sale.Time.ToString("dd.MM.yyyy"),
+                    Time = sale.Time.ToString("HH:mm:ss"),
+                    ReferanceNo = sale.ReferenceNo,
+                    MerchantId = sale.MerchantId,
+                    AcquirerId = sale.AcquirerId,
+                    PaymentType = sale.CardType
+                };
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler?.Invoke(null, new ExceptionModel { Exception = ex });
+                result = new HuginPaymentResult { IsSuccess = false, PayResult = ex.Message };
+            }
+            PaymentHandler?.Invoke(null, result);
+        }
     }
 
     public class HuginPaymentResult : EventArgs

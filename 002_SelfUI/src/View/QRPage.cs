@@ -1,9 +1,0 @@
-using System.Windows.Controls;
-
-namespace SelfUI.View
-{
-    // Code-only placeholder; the "Payments" issue replaces it with its XAML view.
-    public class QRPage : Page
-    {
-    }
-}
