@@ -9,7 +9,7 @@ namespace Manager.HuginHandlers
     /// <summary>
     /// Drives the Hugin card terminal. ConnectAsync raises Connected, EndOfDay raises
     /// EndOfDayCompleted, SaleAsync reports through PaymentHandler; terminal errors go to
-    /// ExceptionHandler.
+    /// ExceptionHandler. Like a device's own events, those after an await come on a pool thread.
     /// </summary>
     public static class HuginHandler
     {
@@ -41,7 +41,7 @@ namespace Manager.HuginHandlers
                     throw new InvalidOperationException("Hugin POS cihazı bulunamadı.");
                 terminal.Open();
                 return terminal;
-            }, cancellationToken);
+            }, cancellationToken).ConfigureAwait(false);
             IsConnected = true;
             Connected?.Invoke(null, EventArgs.Empty);
         }
@@ -82,12 +82,12 @@ namespace Manager.HuginHandlers
                 // The first connection of the day runs the end of day, which disconnects again,
                 // so a sale connects at most twice.
                 for (int attempt = 0; attempt < 2 && !IsConnected; attempt++)
-                    await ConnectAsync(CancellationToken.None);
+                    await ConnectAsync(CancellationToken.None).ConfigureAwait(false);
                 if (!IsConnected || _terminal == null)
                     throw new InvalidOperationException("Hugin POS cihazı bağlı değil.");
 
                 HuginTerminal terminal = _terminal;
-                HuginSale sale = await Task.Run(() => terminal.Sale((decimal)amount));
+                HuginSale sale = await Task.Run(() => terminal.Sale((decimal)amount)).ConfigureAwait(false);
                 result = new HuginPaymentResult
                 {
                     IsSuccess = sale.Approved,
