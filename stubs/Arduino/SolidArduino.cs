@@ -23,8 +23,9 @@ namespace Solid.Arduino
     {
         private const int BaudRate = 57600;
         private const byte ReportVersion = 0xF9;
-        // Opening the port resets an Uno, and its bootloader runs before Firmata can answer.
-        private const int AnswerTimeoutMs = 2500;
+        // DTR stays off (the default), so opening the port does not reset the board and a running
+        // Firmata answers at once.
+        private const int AnswerTimeoutMs = 1000;
 
         private SerialPort _port;
 
