@@ -1,9 +1,0 @@
-using System.Windows.Controls;
-
-namespace SelfUI.View
-{
-    // Code-only placeholder; the "Start and screens" issue replaces it with its XAML view.
-    public class BiometricCameraPage : Page
-    {
-    }
-}

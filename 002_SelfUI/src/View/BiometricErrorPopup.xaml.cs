@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace SelfUI.View
+{
+    public partial class BiometricErrorPopup : Window
+    {
+        public BiometricErrorPopup()
+        {
+            InitializeComponent();
+            ErrorPopup.CloseAfter(this, 5);
+        }
+    }
+}
