@@ -48,6 +48,22 @@ namespace SelfUI.View
             });
         }
 
+        /// <summary>
+        /// Raised before the button's NextCameraPageCommand: the session is closed first, as the
+        /// idle timeout does, so the next customer's OpenSession starts clean.
+        /// </summary>
+        private void Leave_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ViewModel.MainViewModel.Instance.StopDevices();
+            }
+            catch (Exception ex)
+            {
+                Handlers.LogHandler.Log("An error occurred in StopDevices: " + ex.Message);
+            }
+        }
+
         private void Storyboard_Completed(object sender, EventArgs e)
         {
             ViewModel.MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Visible;
