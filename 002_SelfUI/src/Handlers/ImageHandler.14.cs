@@ -465,4 +465,127 @@ public static partial class ImageHandler
         return base64Image;
     }
     #endregion
+
+    #region AdjustBrightness
+    [LogAspect]
+    private static Bitmap AdjustBrightness(Bitmap image, int brightness)
+    {
+        // The amount is added to each colour channel on the 0-255 scale and clamps there; alpha
+        // is kept. 0 leaves every pixel as it is.
+        var shift = brightness / 255f;
+        var matrix = new ColorMatrix(new[]
+        {
+            new float[] { 1, 0, 0, 0, 0 },
+            new float[] { 0, 1, 0, 0, 0 },
+            new float[] { 0, 0, 1, 0, 0 },
+            new float[] { 0, 0, 0, 1, 0 },
+            new float[] { shift, shift, shift, 0, 1 }
+        });
+
+        var result = new Bitmap(image.Width, image.Height);
+        using (var g = Graphics.FromImage(result))
+        using (var attributes = new ImageAttributes())
+        {
+            attributes.SetColorMatrix(matrix);
+            g.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height),
+                0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region GenerateQRCode
+    [LogAspect]
+    private static Bitmap GenerateQRCode(string text, int width, int height)
+    {
+        using var qrGenerator = new QRCodeGenerator();
+        using var qrData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
+        using var qrCode = new QRCode(qrData);
+        using var qrBitmap = qrCode.GetGraphic(20);
+
+        return ResizeImage(qrBitmap, width, height);
+    }
+    #endregion
+
+    #region MakeCornersRounded
+    [LogAspect]
+    private static Bitmap MakeCornersRounded(Bitmap image, int radius)
+    {
+        // Outside the rounded corners the result stays transparent.
+        var diameter = radius * 2;
+        var result = new Bitmap(image.Width, image.Height);
+        using (var g = Graphics.FromImage(result))
+        using (var path = new GraphicsPath())
+        using (var brush = new TextureBrush(image))
+        {
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            path.AddArc(0, 0, diameter, diameter, 180, 90);
+            path.AddArc(image.Width - diameter, 0, diameter, diameter, 270, 90);
+            path.AddArc(image.Width - diameter, image.Height - diameter, diameter, diameter, 0, 90);
+            path.AddArc(0, image.Height - diameter, diameter, diameter, 90, 90);
+            path.CloseFigure();
+            g.FillPath(brush, path);
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region ResizeImage
+    [LogAspect]
+    private static Bitmap ResizeImage(Bitmap image, int width, int height)
+    {
+        var result = new Bitmap(width, height);
+        using (var g = Graphics.FromImage(result))
+        {
+            g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+            g.DrawImage(image, new Rectangle(0, 0, width, height));
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region ConvertBitmapToBitmapImage
+    [LogAspect]
+    private static BitmapImage ConvertBitmapToBitmapImage(Bitmap bitmap)
+    {
+        using var memory = new MemoryStream();
+        bitmap.Save(memory, ImageFormat.Png);
+        memory.Position = 0;
+
+        // OnLoad reads the stream now, so it can be disposed; Freeze makes the image usable
+        // from any thread.
+        var bitmapImage = new BitmapImage();
+        bitmapImage.BeginInit();
+        bitmapImage.StreamSource = memory;
+        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+        bitmapImage.EndInit();
+        bitmapImage.Freeze();
+
+        return bitmapImage;
+    }
+    #endregion
+
+    #region ConvertToBase64
+    [LogAspect]
+    private static string ConvertToBase64(string imagePath)
+    {
+        // The file's own bytes are sent, in whatever format it is stored.
+        return Convert.ToBase64String(File.ReadAllBytes(imagePath));
+    }
+    #endregion
+
+    #region Base64ToImage
+    [LogAspect]
+    private static Image Base64ToImage(string base64)
+    {
+        using var memory = new MemoryStream(Convert.FromBase64String(base64));
+        using var image = Image.FromStream(memory);
+
+        // The copy no longer needs the stream, which is disposed on return.
+        return new Bitmap(image);
+    }
+    #endregion
 }

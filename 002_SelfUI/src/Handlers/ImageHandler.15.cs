@@ -108,13 +108,5 @@ namespace SelfUI.Handlers
                 };
             }
         }
-        public static ImageProcessResponse BurgerKing(ImageProcessRequest request) => throw new NotImplementedException("Print sheets");
-        private static Bitmap AdjustBrightness(Bitmap image, int brightness) => throw new NotImplementedException("Print sheets");
-        private static Bitmap GenerateQRCode(string text, int width, int height) => throw new NotImplementedException("Print sheets");
-        private static Bitmap MakeCornersRounded(Bitmap image, int radius) => throw new NotImplementedException("Print sheets");
-        private static Bitmap ResizeImage(Bitmap image, int width, int height) => throw new NotImplementedException("Print sheets");
-        private static System.Windows.Media.Imaging.BitmapImage ConvertBitmapToBitmapImage(Bitmap bitmap) => throw new NotImplementedException("Print sheets");
-        private static string ConvertToBase64(string imagePath) => throw new NotImplementedException("Print sheets");
-        private static Image Base64ToImage(string base64) => throw new NotImplementedException("Print sheets");
     }
 }

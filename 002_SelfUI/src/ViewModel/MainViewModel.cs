@@ -311,8 +311,15 @@ namespace SelfUI.ViewModel
 				OnPropertyChanged(nameof(CurrentPage));
 			}
 		}
-		public string QRUrl => throw new NotImplementedException("Print sheets");
-		public string QRPreview => throw new NotImplementedException("Print sheets");
+		public string QRUrl
+		{
+			// The upload sends the print under its file name without the extension.
+			get { return System.Configuration.ConfigurationManager.AppSettings["QRBaseUrl"] + Path.GetFileNameWithoutExtension(OrginalPrintImagePath); }
+		}
+		public string QRPreview
+		{
+			get { return Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "qr_preview.png"); }
+		}
 		public DeviceModel Device
 		{
 			get { return _device; }
