@@ -470,25 +470,25 @@ public static partial class ImageHandler
     [LogAspect]
     private static Bitmap AdjustBrightness(Bitmap image, int brightness)
     {
-        // The amount is added to each colour channel on the 0-255 scale and clamps there; alpha
-        // is kept. 0 leaves every pixel as it is.
-        var shift = brightness / 255f;
-        var matrix = new ColorMatrix(new[]
+        // The amount is added to each colour channel and clamped to 0-255; alpha is kept. 0
+        // leaves every pixel as it is.
+        var result = new Bitmap(image);
+        var data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+        try
         {
-            new float[] { 1, 0, 0, 0, 0 },
-            new float[] { 0, 1, 0, 0, 0 },
-            new float[] { 0, 0, 1, 0, 0 },
-            new float[] { 0, 0, 0, 1, 0 },
-            new float[] { shift, shift, shift, 0, 1 }
-        });
-
-        var result = new Bitmap(image.Width, image.Height);
-        using (var g = Graphics.FromImage(result))
-        using (var attributes = new ImageAttributes())
+            var bytes = new byte[data.Stride * data.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
+            // Each pixel is stored as B, G, R, A.
+            for (var i = 0; i < bytes.Length; i++)
+            {
+                if (i % 4 != 3)
+                    bytes[i] = (byte)Math.Max(0, Math.Min(255, bytes[i] + brightness));
+            }
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, bytes.Length);
+        }
+        finally
         {
-            attributes.SetColorMatrix(matrix);
-            g.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height),
-                0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+            result.UnlockBits(data);
         }
 
         return result;
