@@ -12,18 +12,18 @@ namespace SelfUI.Tests
     public class ImageHelperTests
     {
         [Fact]
-        public void PassPhoto_CropsShot_QRWithDecupeCode_ShippedIconWithout()
+        public void PassPhoto_PreviewRequest_CropsShot_QRWithDecupeCode_ShippedIconWithout()
         {
             var shot = Path.Combine(Path.GetTempPath(), "selfui-passphoto.jpg");
             using (var bitmap = new Bitmap(400, 500))
                 bitmap.Save(shot, System.Drawing.Imaging.ImageFormat.Jpeg);
             try
             {
+                // Built as GeneratePreview builds it: no output path and no gallery.
                 var request = new ImageProcessRequest
                 {
                     Captureds = new List<CapturedModel> { new CapturedModel { Path = shot, IsSelected = true } },
-                    OutputPath = "Apk/print.jpg",
-                    GalleryModel = new GalleryModel { Phone = "501234567" }
+                    IsPreview = true
                 };
 
                 var coded = ImageHandler.PassPhoto(request, "DE", "DE", "SELFUI-01").Result;

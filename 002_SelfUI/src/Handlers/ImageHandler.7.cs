@@ -204,7 +204,7 @@ namespace SelfUI.Handlers
                     privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
 
                     // Use the embedded font
-                    Font embedFont = new(privateFonts.Families[0], (request.Text.Length>30?0.36f : 0.40f)*100);
+                    Font embedFont = new(privateFonts.Families[0], (request.Text?.Length>30?0.36f : 0.40f)*100);
 
                     List<(string text, PointF point, Font font, Brush brush)> Text = [];
 
