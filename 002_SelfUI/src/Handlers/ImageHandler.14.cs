@@ -500,7 +500,9 @@ public static partial class ImageHandler
     private static Bitmap GenerateQRCode(string text, int width, int height)
     {
         using var qrGenerator = new QRCodeGenerator();
-        using var qrData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
+        // Postcard builds its code in preview too, where there is no output path yet, so a null
+        // text gives the code of an empty text.
+        using var qrData = qrGenerator.CreateQrCode(text ?? string.Empty, QRCodeGenerator.ECCLevel.Q);
         using var qrCode = new QRCode(qrData);
         using var qrBitmap = qrCode.GetGraphic(20);
 
