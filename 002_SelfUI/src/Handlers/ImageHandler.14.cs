@@ -473,6 +473,9 @@ public static partial class ImageHandler
         // The amount is added to each colour channel and clamped to 0-255; alpha is kept. 0
         // leaves every pixel as it is.
         var result = new Bitmap(image);
+        if (brightness == 0)
+            return result;
+
         var data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
         try
         {
