@@ -280,12 +280,12 @@ public static partial class ImageHandler
 
         if (!string.IsNullOrEmpty(decupeCode))
         {
-            filePath = filePath.Replace("Apk", countryCode == "su" ? "Work" : "Inst");
+            filePath = filePath?.Replace("Apk", countryCode == "su" ? "Work" : "Inst");
         }
 
         var qrCodeImageString = !string.IsNullOrEmpty(decupeCode) ?
             $"https://api.whatsapp.com/send/?phone=994000000000&text=Dekupe+kodu%3A+{decupeCode}+Cihaz+ad%C4%B1%3A+{deviceName}&type=phone_number&app_absent=0" :
-            $"https://wa.me/+994{request.GalleryModel.Phone}?text=Sehmerdaram+can+qadan+menim+uchun+.+Shekil+link+-%3E+{filePath}";
+            $"https://wa.me/+994{request.GalleryModel?.Phone}?text=Sehmerdaram+can+qadan+menim+uchun+.+Shekil+link+-%3E+{filePath}";
 
         var qrCodeImage = GenerateQRCode(qrCodeImageString, 115, 115);
 
@@ -463,6 +463,134 @@ public static partial class ImageHandler
         var base64Image = Convert.ToBase64String(byteImage);
 
         return base64Image;
+    }
+    #endregion
+
+    #region AdjustBrightness
+    [LogAspect]
+    private static Bitmap AdjustBrightness(Bitmap image, int brightness)
+    {
+        // The amount is added to each colour channel and clamped to 0-255; alpha is kept. 0
+        // leaves every pixel as it is.
+        var result = new Bitmap(image);
+        if (brightness == 0)
+            return result;
+
+        var data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+        try
+        {
+            var bytes = new byte[data.Stride * data.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
+            // Each pixel is stored as B, G, R, A.
+            for (var i = 0; i < bytes.Length; i++)
+            {
+                if (i % 4 != 3)
+                    bytes[i] = (byte)Math.Max(0, Math.Min(255, bytes[i] + brightness));
+            }
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, bytes.Length);
+        }
+        finally
+        {
+            result.UnlockBits(data);
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region GenerateQRCode
+    [LogAspect]
+    private static Bitmap GenerateQRCode(string text, int width, int height)
+    {
+        using var qrGenerator = new QRCodeGenerator();
+        // Postcard builds its code in preview too, where there is no output path yet, so a null
+        // text gives the code of an empty text.
+        using var qrData = qrGenerator.CreateQrCode(text ?? string.Empty, QRCodeGenerator.ECCLevel.Q);
+        using var qrCode = new QRCode(qrData);
+        using var qrBitmap = qrCode.GetGraphic(20);
+
+        return ResizeImage(qrBitmap, width, height);
+    }
+    #endregion
+
+    #region MakeCornersRounded
+    [LogAspect]
+    private static Bitmap MakeCornersRounded(Bitmap image, int radius)
+    {
+        // Outside the rounded corners the result stays transparent.
+        var diameter = radius * 2;
+        var result = new Bitmap(image.Width, image.Height);
+        using (var g = Graphics.FromImage(result))
+        using (var path = new GraphicsPath())
+        using (var brush = new TextureBrush(image))
+        {
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            path.AddArc(0, 0, diameter, diameter, 180, 90);
+            path.AddArc(image.Width - diameter, 0, diameter, diameter, 270, 90);
+            path.AddArc(image.Width - diameter, image.Height - diameter, diameter, diameter, 0, 90);
+            path.AddArc(0, image.Height - diameter, diameter, diameter, 90, 90);
+            path.CloseFigure();
+            g.FillPath(brush, path);
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region ResizeImage
+    [LogAspect]
+    private static Bitmap ResizeImage(Bitmap image, int width, int height)
+    {
+        var result = new Bitmap(width, height);
+        using (var g = Graphics.FromImage(result))
+        {
+            g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+            g.DrawImage(image, new Rectangle(0, 0, width, height));
+        }
+
+        return result;
+    }
+    #endregion
+
+    #region ConvertBitmapToBitmapImage
+    [LogAspect]
+    private static BitmapImage ConvertBitmapToBitmapImage(Bitmap bitmap)
+    {
+        using var memory = new MemoryStream();
+        bitmap.Save(memory, ImageFormat.Png);
+        memory.Position = 0;
+
+        // OnLoad reads the stream now, so it can be disposed; Freeze makes the image usable
+        // from any thread.
+        var bitmapImage = new BitmapImage();
+        bitmapImage.BeginInit();
+        bitmapImage.StreamSource = memory;
+        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+        bitmapImage.EndInit();
+        bitmapImage.Freeze();
+
+        return bitmapImage;
+    }
+    #endregion
+
+    #region ConvertToBase64
+    [LogAspect]
+    private static string ConvertToBase64(string imagePath)
+    {
+        // The file's own bytes are sent, in whatever format it is stored.
+        return Convert.ToBase64String(File.ReadAllBytes(imagePath));
+    }
+    #endregion
+
+    #region Base64ToImage
+    [LogAspect]
+    private static Image Base64ToImage(string base64)
+    {
+        using var memory = new MemoryStream(Convert.FromBase64String(base64));
+        using var image = Image.FromStream(memory);
+
+        // The copy no longer needs the stream, which is disposed on return.
+        return new Bitmap(image);
     }
     #endregion
 }
