@@ -1,6 +1,7 @@
 using NLog;
 using SelfUI.ViewModel;
 using System;
+using System.Configuration;
 using System.Threading.Tasks;
 using Telegram.Bot;
 using Telegram.Bot.Types;
@@ -12,7 +13,6 @@ namespace SelfUI.Handlers
     public static class LogHandler
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
-        private static readonly TelegramBotClient bot = new TelegramBotClient("TELEGRAM_BOT_TOKEN");
         /// <summary>
         /// Always writes content at Info level. Only when telegram is true does it also store a
         /// call-center log and post to the group's chat.
@@ -61,9 +61,10 @@ namespace SelfUI.Handlers
                 // Runs synchronously before the chat message is queued.
                 DatabaseHandler.AddCallCenterLog(MainViewModel.Instance.Device.DeviceName, content);
                 // Fire-and-forget. Log returns without waiting, and any failure from the send is
-                // not seen by the caller.
+                // not seen by the caller. The client is made here, so a bad token fails only the send.
                 _ = Task.Run(async () =>
                     {
+                        var bot = new TelegramBotClient(ConfigurationManager.AppSettings["TelegramBotToken"]);
                         await bot.SendMessage(chatId: groupId, text: TelegramBotInformationMessage, parseMode: ParseMode.Html);
                     });
             }
