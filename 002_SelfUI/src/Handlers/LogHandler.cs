@@ -21,6 +21,10 @@ namespace SelfUI.Handlers
         {
             logger.Info(content);
             if (telegram)
+                SendTelegram();
+
+            // Kept out of Log's own body, so that plain logging never loads the WPF view model.
+            void SendTelegram()
             {
                 string groupId = string.Empty;
                 // A group not listed here leaves groupId empty.
