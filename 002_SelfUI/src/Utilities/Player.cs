@@ -18,7 +18,10 @@ namespace SelfUI.Utilities
             try
             {
                 string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Sounds", language, $"{soundType}.wav");
-                new SoundPlayer(path).Play();
+                // Loaded here, so a missing file throws on this thread and not on the player's.
+                var player = new SoundPlayer(path);
+                player.Load();
+                player.Play();
             }
             catch (Exception ex)
             {
