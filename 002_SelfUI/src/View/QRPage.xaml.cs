@@ -26,7 +26,7 @@ namespace SelfUI.View
 
         /// <summary>
         /// Creates a payment for the remaining amount, shows its QR and checks it every three
-        /// seconds. If it cannot be created, the error shows for 5 and the menu page replaces this
+        /// seconds; once paid, Devam (NextQRPage) runs. If it cannot be created, the error shows for 5 and the menu page replaces this
         /// one.
         /// </summary>
         private async void Page_Loaded(object sender, RoutedEventArgs e)
@@ -83,7 +83,9 @@ namespace SelfUI.View
             else if (result.IsPaid && Timer.IsEnabled)
             {
                 Timer.Stop();
-                MainViewModel.Instance.NextQRPage();
+                // Paid: the page goes on through its Devam button, which stays off until then.
+                nextButton.IsEnabled = true;
+                nextButton.Command.Execute(null);
             }
         }
 
