@@ -235,99 +235,12 @@ namespace SelfUI.Handlers
         }
 
         /// <summary>
-        /// Builds the 1200x1800 sheet in the layout of LikeUs: the theme print stretched as the
-        /// background, three 540 px photos down the left column, up to three stickers over their
-        /// corners and, outside preview, the logo, the QR code and the caption. Any failure is
-        /// returned as Success = false.
+        /// The Burger King sheet is the 3-photo sheet of LikeUs: the selected theme's print as the
+        /// background, three photos, stickers and, outside preview, logo, QR code and caption. Its
+        /// own look comes with the menu's theme files in the request.
         /// </summary>
         [LogAspect]
-        public static ImageProcessResponse BurgerKing(ImageProcessRequest request)
-        {
-            try
-            {
-                var exeFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                // Missing shots are padded with captured_N.jpg, numbered after the selected ones.
-                var paths = request.Captureds.Where(x => x.IsSelected).Select(x => x.Path).ToList();
-                for (var n = paths.Count + 1; paths.Count < 3; n++)
-                    paths.Add(Path.Combine(exeFolder, "Resources", "Images", "General", $"captured_{n}.jpg"));
-
-                var photoSlots = new[] { new Point(30, 30), new Point(30, 580), new Point(30, 1130) };
-                var stickerSlots = new[] { new Point(15, 365), new Point(395, 915), new Point(15, 1465) };
-                var stickers = request.SelectedMenu.Stickers.Where(f => f.IsSelected).Take(3).ToList();
-                var theme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
-                var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
-
-                using (var privateFonts = new PrivateFontCollection())
-                using (var result = new Bitmap(1200, 1800))
-                {
-                    privateFonts.AddFontFile(Path.Combine(exeFolder, "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                    using (var font = new Font(privateFonts.Families[0], 28))
-                    using (var g = Graphics.FromImage(result))
-                    {
-                        // Drawn in the order of the siblings: theme, photos, logo, QR, stickers,
-                        // caption.
-                        if (!string.IsNullOrEmpty(theme?.Print))
-                        {
-                            using (var print = new Bitmap(theme.Print))
-                                g.DrawImage(print, 0, 0, 1200, 1800);
-                        }
-
-                        for (var i = 0; i < 3; i++)
-                        {
-                            var slot = new Rectangle(photoSlots[i], new Size(540, 540));
-                            using (var original = new Bitmap(paths[i]))
-                            using (var adjusted = AdjustBrightness(original, (int)MainViewModel.Instance.Brightness))
-                            using (var scaled = ScaleByWidth(adjusted, 540))
-                            using (var cropped = CropCenter(scaled, 540, 540))
-                            using (var pen = new Pen(Color.Black, 2))
-                            {
-                                g.DrawImage(cropped, slot);
-                                g.DrawRectangle(pen, slot);
-                            }
-                        }
-
-                        if (!request.IsPreview)
-                        {
-                            using (var logo = new Bitmap(MainViewModel.Instance.Logo))
-                                g.DrawImage(logo, new Rectangle(30, 1690, 90, 90));
-                            using (var qr = GenerateQRCode(request.OutputPath, 110, 110))
-                                g.DrawImage(qr, new Rectangle(460, 1680, 110, 110));
-                        }
-
-                        for (var i = 0; i < stickers.Count; i++)
-                        {
-                            using (var sticker = new Bitmap(stickers[i].Sticker))
-                                g.DrawImage(sticker, new Rectangle(stickerSlots[i], new Size(190, 190)));
-                        }
-
-                        if (!request.IsPreview)
-                        {
-                            // The caption is centred on (300, 1730), the middle of the photo column.
-                            var brush = string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground));
-                            var textSize = g.MeasureString(request.Text, font);
-                            g.DrawString(request.Text, font, brush, new PointF(300 - textSize.Width / 2, 1730 - textSize.Height / 2));
-                        }
-                    }
-
-                    return new ImageProcessResponse
-                    {
-                        Success = true,
-                        Image = (Bitmap)result.Clone(),
-                        QR = request.IsPreview ? null : GenerateQRCode(request.OutputPath, 130, 130),
-                        Message = "Image processed successfully"
-                    };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new ImageProcessResponse
-                {
-                    Success = false,
-                    Image = null,
-                    Message = "An error occurred: " + ex.Message
-                };
-            }
-        }
+        public static ImageProcessResponse BurgerKing(ImageProcessRequest request) => LikeUs(request);
 
         /// <summary>
         /// This uses the same steps, slot coordinates, sticker positions and caption anchor as
