@@ -31,28 +31,28 @@ namespace SelfUI.Handlers
                 switch (MainViewModel.Instance.Device.Group)
                 {
                     case Enums.GROUP_TYPES.FENMERIX:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.OBSANOR:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.VELVALIN:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.ATTRACTIVE:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.BELSAVIA:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.RED:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.GLOVE:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                     case Enums.GROUP_TYPES.SYLARIO:
-                        groupId = "TELEGRAM_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramChatId"];
                         break;
                 }
                 // Sent with HTML parse mode, so content and the device name are read as HTML

@@ -13,8 +13,10 @@ namespace SelfUI.Handlers
 {
     public static class TemplateHandler
     {
-        // The FTP server that holds the colours and the menus' template files.
+        // The FTP server that holds the colours and the menus' template files, and its login.
         private static string FtpServer => System.Configuration.ConfigurationManager.AppSettings["FtpServer"];
+        private static string FtpUserName => System.Configuration.ConfigurationManager.AppSettings["FtpUserName"];
+        private static string FtpPassword => System.Configuration.ConfigurationManager.AppSettings["FtpPassword"];
 
         #region Public Methods
 
@@ -297,8 +299,8 @@ namespace SelfUI.Handlers
         private static void InitializePallets(List<MenuModel> menuModels)
         {
             string ftpServerIP = $"{FtpServer}colors.txt";
-            string ftpUserName = "FTP_USERNAME";
-            string ftpPassword = "FTP_PASSWORD";
+            string ftpUserName = FtpUserName;
+            string ftpPassword = FtpPassword;
 
             string localFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "colors.txt");
 
@@ -367,8 +369,8 @@ namespace SelfUI.Handlers
             foreach (var menuModel in menuModels)
             {
                 string ftpServerIP = $"{FtpServer}{menuModel.Name}/Previews/";
-                string ftpUserName = "FTP_USERNAME";  // FTP username
-                string ftpPassword = "FTP_PASSWORD";  // FTP password
+                string ftpUserName = FtpUserName;  // FTP username
+                string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Previews");
 
                 if (!Directory.Exists(localFolderPath))
@@ -461,8 +463,8 @@ namespace SelfUI.Handlers
             foreach (var menuModel in menuModels)
             {
                 string ftpServerIP = $"{FtpServer}{menuModel.Name}/Prints/";
-                string ftpUserName = "FTP_USERNAME";  // FTP username
-                string ftpPassword = "FTP_PASSWORD";  // FTP password
+                string ftpUserName = FtpUserName;  // FTP username
+                string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Prints");
 
                 if (!Directory.Exists(localFolderPath))
@@ -556,8 +558,8 @@ namespace SelfUI.Handlers
             foreach (var menuModel in menuModels)
             {
                 string ftpServerIP = $"{FtpServer}{menuModel.Name}/stickers/";
-                string ftpUserName = "FTP_USERNAME";  // FTP username
-                string ftpPassword = "FTP_PASSWORD";  // FTP password
+                string ftpUserName = FtpUserName;  // FTP username
+                string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Stickers");
 
                 if (!Directory.Exists(localFolderPath))
@@ -650,8 +652,8 @@ namespace SelfUI.Handlers
             foreach (var menuModel in menuModels)
             {
                 string ftpServerIP = $"{FtpServer}{menuModel.Name}/Liveviews/";
-                string ftpUserName = "FTP_USERNAME";  // FTP username
-                string ftpPassword = "FTP_PASSWORD";  // FTP password
+                string ftpUserName = FtpUserName;  // FTP username
+                string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Liveviews");
 
                 if (!Directory.Exists(localFolderPath))
@@ -747,8 +749,8 @@ namespace SelfUI.Handlers
             foreach (var menuModel in menuModels)
             {
                 string ftpServerIP = $"{FtpServer}{menuModel.Name}/Layers/";
-                string ftpUserName = "FTP_USERNAME";  // FTP username
-                string ftpPassword = "FTP_PASSWORD";  // FTP password
+                string ftpUserName = FtpUserName;  // FTP username
+                string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Layers");
 
                 if (!Directory.Exists(localFolderPath))
