@@ -111,7 +111,7 @@ namespace SelfUI.Tests
             Assert.Equal(shipped, File.ReadAllText(DevicePath));
             DeviceModel device = DatabaseHandler.GetDevice();
             Assert.Equal((1, "SELFUI-01", GROUP_TYPES.VELVALIN, "3,0,0,0"), (device.Id, device.DeviceName, device.Group, device.Camera.PictureStyleMode));
-            Assert.Equal("CASH,POS,VPOS,QR,BARCODE,CASH", string.Join(",", device.Menus.Select(m => m.Payments.Single().Type)));
+            Assert.Equal("CASH,POS,VPOS+CASH,QR,BARCODE,CASH", string.Join(",", device.Menus.Select(m => string.Join("+", m.Payments.Select(p => p.Type)))));
             Assert.Equal("Pasaport", device.Menus.Single(m => m.Type == MENU_TYPES.PASSPHOTO).Documents.Single().Document);
         }
 
