@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using SelfUI.Handlers;
+using SelfUI.Models;
 using SelfUI.ViewModel;
 using WindowsFirewallHelper;
 using Xunit;
@@ -49,6 +50,23 @@ namespace SelfUI.Tests
                 language.PropertyChanged -= handler;
                 language.CurrentLanguage = "TR";
             }
+        }
+
+        [Fact]
+        public void MenuPages_EndAtTheForwardTile_TheIndexChoosesTheTilesShown()
+        {
+            var device = new DeviceModel { Menus =
+            {
+                new MenuModel { Name = "Polacard" }, new MenuModel { Name = "Cinedate" }, new MenuModel { Name = "Next", IsNavigation = true, IsFoward = true },
+                new MenuModel { Name = "Back", IsNavigation = true }, new MenuModel { Name = "Postcard" },
+            } };
+            var changed = new System.Collections.Generic.List<string>();
+            device.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            Assert.Equal("Polacard,Cinedate,Next", string.Join(",", device.CurrentMenus.Select(m => m.Name)));
+            device.CurrentMenuPageIndex = 1;
+            Assert.Equal("Back,Postcard", string.Join(",", device.CurrentMenus.Select(m => m.Name)));
+            Assert.Contains(nameof(DeviceModel.CurrentMenus), changed);
         }
 
         [Fact]
