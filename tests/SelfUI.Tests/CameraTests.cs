@@ -22,7 +22,7 @@ namespace SelfUI.Tests
             finally { Environment.SetEnvironmentVariable(variable, saved); }
         }
 
-        private static void ShippedSettings(string pictureStyle) =>
+        private static CameraHandlerResult ShippedSettings(string pictureStyle) =>
             Canon.Settings("Manual", "8", "200", "Auto", "0", "Small2Jpeg", pictureStyle);
 
         [Fact]
@@ -64,7 +64,7 @@ namespace SelfUI.Tests
         public void Canon_Settings_ShippedValuesReachTheCamera() => WithDevice("SELFUI_CANON_CAMERA", "canon-settings", () =>
         {
             Assert.True(Canon.Connect().Success);
-            ShippedSettings("3,0,0,0");
+            Assert.True(ShippedSettings("3,0,0,0").Success);
             Camera camera = Canon.MainCamera;
             Canon.Disconnect();
 
@@ -85,7 +85,7 @@ namespace SelfUI.Tests
         public void Canon_Settings_MalformedPictureStyle_StopsAtThatStep() => WithDevice("SELFUI_CANON_CAMERA", "canon-malformed", () =>
         {
             Assert.True(Canon.Connect().Success);
-            ShippedSettings("3,0");
+            Assert.False(ShippedSettings("3,0").Success);
             Camera camera = Canon.MainCamera;
             Canon.Disconnect();
 
@@ -129,6 +129,7 @@ namespace SelfUI.Tests
 
                 Webcam.Disconnect();
                 int stoppedAt = frames;
+                Assert.Equal("Webcam bağlı değil", Webcam.StartLiveView().Message);
                 Thread.Sleep(400);
                 Assert.Equal(stoppedAt, frames);
             }

@@ -74,7 +74,7 @@ namespace SelfUI.Tests
         }
 
         [Fact]
-        public void Arduino_NoBoard_SearchFails_LoadHexNotFound_SendSucceeds()
+        public void Arduino_NoBoard_SearchFails_LoadHexAndSendNotFound()
         {
             ArduinoResult search = ArduinoHandler.Search();
             ArduinoResult hex = ArduinoHandler.LoadHex();
@@ -84,7 +84,8 @@ namespace SelfUI.Tests
             Assert.Equal("", search.Port);
             Assert.False(hex.Success);
             Assert.Equal("Arduino bulunamadı", hex.Message);
-            Assert.True(send.Success);
+            Assert.False(send.Success);
+            Assert.Equal("Arduino bulunamadı", send.Message);
         }
     }
 }

@@ -2206,7 +2206,11 @@ namespace SelfUI.ViewModel
 		{
 			// Only the Canon camera takes the device's camera settings.
 			if (Device.Camera.Type == CAMERA_TYPES.CANON)
-				CanonCameraHandler.Instance.Settings(Device.Camera.AEMode, Device.Camera.AvFNumber, Device.Camera.IsoMode, Device.Camera.WhiteBalanceMode, Device.Camera.ExposureCompMode, Device.Camera.ImageQualityMode, Device.Camera.PictureStyleMode);
+			{
+				CameraHandlerResult result = CanonCameraHandler.Instance.Settings(Device.Camera.AEMode, Device.Camera.AvFNumber, Device.Camera.IsoMode, Device.Camera.WhiteBalanceMode, Device.Camera.ExposureCompMode, Device.Camera.ImageQualityMode, Device.Camera.PictureStyleMode);
+				if (!result.Success)
+					LogHandler.Log(result.Message ?? "", telegram: true);
+			}
 		}
 		[LogAspect]
 		public void CloseSession()

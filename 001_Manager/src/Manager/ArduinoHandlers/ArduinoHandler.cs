@@ -126,10 +126,9 @@ namespace Manager.ArduinoHandlers
         {
             try
             {
-                // A missing connection still reports success, so callers cannot tell the pins were
-                // not switched.
+                // Without a connection from the Firmata probe no pin can be switched.
                 if (_connection == null)
-                    return new ArduinoResult { Success = true, Message = "" };
+                    return new ArduinoResult { Success = false, Message = "Arduino bulunamadı" };
 
                 _connection.Open();
                 using (ArduinoSession session = new ArduinoSession(_connection))

@@ -1,6 +1,7 @@
 using SelfUI.Handlers;
 using System;
 using System.Drawing;
+using System.IO;
 
 namespace Manager.CameraHandlers
 {
@@ -23,12 +24,12 @@ namespace Manager.CameraHandlers
         private CanonCameraHandler() { }
 
         /// <summary>
-        /// Any failure is swallowed: an unknown value name, a null MainCamera or a malformed
-        /// PictureStyleMode. Settings after the failing step are then never applied, and the caller
-        /// is not told.
+        /// A failure (an unknown value name, a null MainCamera or a malformed PictureStyleMode)
+        /// stops at that step, so later settings are not applied, and is returned as a failed
+        /// result.
         /// </summary>
         [LogAspect]
-        public void Settings(string AEMode, string AvFNumber, string IsoMode, string WhiteBalanceMode, string ExposureCompMode, string ImageQualityMode, string PictureStyleMode)
+        public CameraHandlerResult Settings(string AEMode, string AvFNumber, string IsoMode, string WhiteBalanceMode, string ExposureCompMode, string ImageQualityMode, string PictureStyleMode)
         {
             try
             {
@@ -90,9 +91,12 @@ namespace Manager.CameraHandlers
                         break;
                     }
                 }
+                return new CameraHandlerResult { Success = true, Message = "" };
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                return new CameraHandlerResult { Success = false, Message = $"Kamera ayarları uygulanamadı: {ex.Message}" };
+            }
         }
 
         [LogAspect]
@@ -100,6 +104,8 @@ namespace Manager.CameraHandlers
         {
             try
             {
+                // On a reconnect the earlier SDK handle is released first.
+                APIHandler?.Dispose();
                 APIHandler = new EOSDigital.API.CanonAPI();
                 var cameraList = APIHandler.GetCameraList();
 
@@ -199,11 +205,12 @@ namespace Manager.CameraHandlers
 
         /// <summary>
         /// Turns landscape files a quarter turn clockwise so every saved photo is portrait, e.g.
-        /// 6000x4000 becomes 4000x6000. Portrait and square files are written back unchanged.
+        /// 6000x4000 becomes 4000x6000. Portrait and square files are written back unchanged. The
+        /// file is read from memory, so it is not held open while it is saved over.
         /// </summary>
         public static void RotateImageIfNeeded(string filePath)
         {
-            using (var image = new Bitmap(filePath))
+            using (var image = new Bitmap(new MemoryStream(File.ReadAllBytes(filePath))))
             {
                 if (image.Width > image.Height)
                 {

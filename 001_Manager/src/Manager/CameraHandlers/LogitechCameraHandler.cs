@@ -3,6 +3,7 @@ using AForge.Video.DirectShow;
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 
 namespace Manager.CameraHandlers
@@ -21,6 +22,7 @@ namespace Manager.CameraHandlers
 
         private Bitmap currentFrame;
         private Bitmap snapshotFrame;
+        private readonly object snapshotLock = new object();
 
         private Stopwatch frameStopwatch;
         private int frameCount = 0;
@@ -37,7 +39,8 @@ namespace Manager.CameraHandlers
 
         public CameraHandlerResult Connect()
         {
-            // Only the first device found is used.
+            // Only the first device found is used. A device already connected is stopped first.
+            Disconnect();
             videoDevices = new FilterInfoCollection(FilterCategory.VideoInputDevice);
 
             if (videoDevices.Count == 0)
@@ -66,8 +69,8 @@ namespace Manager.CameraHandlers
 
         public CameraHandlerResult Disconnect()
         {
-            // Before Connect, this method and the other calls report success with a "not
-            // connected" message rather than failing.
+            // Before Connect and after Disconnect, this method and the other calls report success
+            // with a "not connected" message rather than failing.
             if (videoDevice == null)
                 return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
 
@@ -77,6 +80,7 @@ namespace Manager.CameraHandlers
             videoDevice.WaitForStop();
             videoDevice.Source = null;
             videoDevice.NewFrame -= VideoSource_NewFrame;
+            videoDevice = null;
 
             return new CameraHandlerResult { Success = true, Data = null, Message = "" };
         }
@@ -106,20 +110,26 @@ namespace Manager.CameraHandlers
             if (videoDevice == null)
                 return new CameraHandlerResult { Success = true, Data = null, Message = "Webcam bağlı değil" };
 
-            // OnSnapshot is raised synchronously with the latest frame. If no frame has arrived
-            // yet, nothing is raised and success is still returned.
-            if (snapshotFrame != null)
-                OnSnapshot?.Invoke(snapshotFrame);
+            // OnSnapshot is raised synchronously with a copy of the latest frame, disposed once the
+            // handlers return. If no frame has arrived yet, nothing is raised and success is still
+            // returned.
+            Bitmap frame;
+            lock (snapshotLock)
+                frame = snapshotFrame != null ? new Bitmap(snapshotFrame) : null;
+            if (frame != null)
+                using (frame)
+                    OnSnapshot?.Invoke(frame);
 
             return new CameraHandlerResult { Success = true, Data = null, Message = "" };
         }
 
         /// <summary>
         /// Runs on AForge's capture thread. The event's frame belongs to AForge and is disposed
-        /// after the handlers return, so it is copied first.
+        /// after the handlers return, so it is copied first. The previous copies are disposed.
         /// </summary>
         public void VideoSource_NewFrame(object sender, NewFrameEventArgs eventArgs)
         {
+            currentFrame?.Dispose();
             currentFrame = new Bitmap(eventArgs.Frame);
 
             // A 1280x720 frame becomes 720x1280 after this rotation.
@@ -128,14 +138,19 @@ namespace Manager.CameraHandlers
 
             // A separate copy for TakePhoto, so OnFrameReceived handlers never share the bitmap
             // that OnSnapshot hands out.
-            snapshotFrame = new Bitmap(currentFrame);
+            lock (snapshotLock)
+            {
+                snapshotFrame?.Dispose();
+                snapshotFrame = new Bitmap(currentFrame);
+            }
 
             OnFrameReceived?.Invoke(currentFrame);
         }
 
         public void RotateImageIfNeeded(string filePath)
         {
-            using (var image = new Bitmap(filePath))
+            // Read from memory, so the file is not held open while it is saved over.
+            using (var image = new Bitmap(new MemoryStream(File.ReadAllBytes(filePath))))
             {
                 if (image.Width > image.Height)
                 {
