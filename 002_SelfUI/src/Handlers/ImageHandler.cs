@@ -85,15 +85,14 @@ public static partial class ImageHandler
                 };
             }
 
-            var pf = new PrivateFontCollection();
+            using var pf = new PrivateFontCollection();
             string FontPath = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf");
             pf.AddFontFile(FontPath);
 
-            var font = new Font(pf.Families[0], 28);
+            using var font = new Font(pf.Families[0], 28);
 
             var texts = new List<(string text, PointF point, Font font, Brush brush)>();
-            // A selected palette is required. Without one, reading its colours below throws and
-            // the call returns the failure response, even in preview mode.
+            // Without a selected palette the text is black and the sheet is not coloured.
             var pallette = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
             if (!request.IsPreview)
             {
@@ -101,8 +100,8 @@ public static partial class ImageHandler
                 // The drawing loop centres the text on these points.
                 texts = new List<(string text, PointF point, Font font, Brush brush)>
                 {
-                    (request.Text, new PointF(300, 1730), font, string.IsNullOrEmpty(pallette.Foreground) ?  Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallette.Foreground))),
-                    (request.Text, new PointF(900, 1730), font, string.IsNullOrEmpty(pallette.Foreground) ?  Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallette.Foreground)))
+                    (request.Text, new PointF(300, 1730), font, string.IsNullOrEmpty(pallette?.Foreground) ?  Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallette.Foreground))),
+                    (request.Text, new PointF(900, 1730), font, string.IsNullOrEmpty(pallette?.Foreground) ?  Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallette.Foreground)))
                 };
             }
 
@@ -125,7 +124,7 @@ public static partial class ImageHandler
                 if (i == 2)
                 {
                     stickers.Add((new Bitmap(stk[i].Sticker), new Point(15, 1465), new Size(190, 190)));
-                    stickers.Add((new Bitmap(stk[i].Sticker), new Point(995, 1465), new Size(190, 190)));
+                    stickers.Add((new Bitmap(stk[i].Sticker), new Point(615, 1465), new Size(190, 190)));
                 }
             }
 
@@ -138,7 +137,7 @@ public static partial class ImageHandler
                 // Layers are drawn in order and each one covers the last: colour, theme, photos,
                 // logos, QR codes, stickers, then text. This is why stickers overlap the photo
                 // corners.
-                if (!string.IsNullOrEmpty(pallette.Background))
+                if (!string.IsNullOrEmpty(pallette?.Background))
                 {
                     Color background = ColorTranslator.FromHtml(pallette.Background);
                     g.Clear(background);
@@ -191,6 +190,7 @@ public static partial class ImageHandler
                     // given point.
                     PointF p = new PointF(item.point.X - size.Width / 2, item.point.Y - size.Height / 2);
                     g.DrawString(item.text, item.font, item.brush, p);
+                    if (item.brush != Brushes.Black) item.brush.Dispose();
                 }
             }
 
