@@ -99,11 +99,11 @@ namespace SelfUI.Handlers
 					};
 
 				//Font
-				var fonts = new PrivateFontCollection();
+				using var fonts = new PrivateFontCollection();
 				fonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!,
 					"Resources",
 					"Fonts", "Ubuntu-Regular.ttf"));
-				var font = new Font(fonts.Families[0], 28);
+				using var font = new Font(fonts.Families[0], 28);
 
 				var brush = Brushes.Black;
 
@@ -320,11 +320,11 @@ namespace SelfUI.Handlers
 					};
 
 				//Font
-				var fonts = new PrivateFontCollection();
+				using var fonts = new PrivateFontCollection();
 				fonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!,
 					"Resources",
 					"Fonts", "Ubuntu-Regular.ttf"));
-				var font = new Font(fonts.Families[0], 36);
+				using var font = new Font(fonts.Families[0], 36);
 
 				//Text Render
 				//Text params: (text, (x, y), font, brush)
@@ -336,11 +336,11 @@ namespace SelfUI.Handlers
 					texts = new List<(string, PointF position, Font font, Brush brush)>
 					{
 						(request.Text, new PointF(70f, 450f), font,
-							string.IsNullOrEmpty(pallete.Foreground)
+							string.IsNullOrEmpty(pallete?.Foreground)
 								? Brushes.Black
 								: new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground))),
 						(request.Text, new PointF(70f, 1350f), font,
-							string.IsNullOrEmpty(pallete.Foreground)
+							string.IsNullOrEmpty(pallete?.Foreground)
 								? Brushes.Black
 								: new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
 					};
@@ -375,7 +375,7 @@ namespace SelfUI.Handlers
 
 				// The palette background fills the canvas before the theme is drawn, so a theme
 				// with transparency shows this colour through.
-				if (!string.IsNullOrEmpty(pallete.Background))
+				if (!string.IsNullOrEmpty(pallete?.Background))
 				{
 					var color = ColorTranslator.FromHtml(pallete.Background);
 					graphics.Clear(color);
@@ -450,6 +450,7 @@ namespace SelfUI.Handlers
 					graphics.DrawString(text, font1, brush1,
 						new PointF(-textSize.Width / 2, -textSize.Height / 2));
 					graphics.ResetTransform();
+					if (brush1 != Brushes.Black) brush1.Dispose();
 				}
 
 				//Draw lines
