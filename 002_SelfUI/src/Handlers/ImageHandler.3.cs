@@ -105,11 +105,11 @@ namespace SelfUI.Handlers
                     "Fonts",
                     "Ubuntu-Regular.ttf"
                 );
-                var privateFontCollection = new PrivateFontCollection();
+                using var privateFontCollection = new PrivateFontCollection();
                 privateFontCollection.AddFontFile(fontPath);
                 // Families[0] throws if the font file could not be loaded. That exception is
                 // caught below and returned as a failed response.
-                var textFont = new Font(privateFontCollection.Families[0], 28f);
+                using var textFont = new Font(privateFontCollection.Families[0], 28f);
 
                 List<(string Text, PointF Position, Font Font, Brush Brush)> textParameters = [];
 
@@ -221,6 +221,7 @@ namespace SelfUI.Handlers
                             position.Y - textSize.Height / 2
                         );
                         graphics.DrawString(text, font, brush, textPosition);
+                        if (brush != Brushes.Black) brush.Dispose();
                     }
                 }
 
@@ -324,9 +325,9 @@ namespace SelfUI.Handlers
                     "Fonts",
                     "Ubuntu-Regular.ttf"
                 );
-                var privateFontCollection = new PrivateFontCollection();
+                using var privateFontCollection = new PrivateFontCollection();
                 privateFontCollection.AddFontFile(fontPath);
-                var textFont = new Font(privateFontCollection.Families[0], 28f);
+                using var textFont = new Font(privateFontCollection.Families[0], 28f);
 
                 List<(string Text, PointF Position, Font Font, Brush Brush)> textParameters = [];
 
@@ -422,6 +423,7 @@ namespace SelfUI.Handlers
                             position.Y - textSize.Height / 2
                         );
                         graphics.DrawString(text, font, brush, textPosition);
+                        if (brush != Brushes.Black) brush.Dispose();
                     }
                 }
 
