@@ -17,9 +17,8 @@ namespace SelfUI.Handlers
         [LogAspect]
         public static ImageProcessResponse Cinedate(ImageProcessRequest request)
         {
-            // Any exception in the steps below, such as a missing capture file or no selected
-            // pallet, ends in the catch, which returns Success = false and a null Image instead of
-            // throwing.
+            // Any exception in the steps below, such as a missing capture file, ends in the
+            // catch, which returns Success = false and a null Image instead of throwing.
             try
             {
                 // Capture'ları birleştir
@@ -96,24 +95,23 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                PrivateFontCollection fonts_ = new PrivateFontCollection();
+                using PrivateFontCollection fonts_ = new PrivateFontCollection();
                 // The font file is loaded from Resources\Fonts next to the executing assembly, and
                 // the caption uses its first family.
                 fonts_.AddFontFile(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"Resources\Fonts\Ubuntu-Regular.ttf"));
 
-                Font printFont = new System.Drawing.Font(fonts_.Families[0], 36);
+                using Font printFont = new System.Drawing.Font(fonts_.Families[0], 36);
 
                 List<(string text, PointF point, Font printFont, Brush brush)> textPositions = new List<(string text, PointF point, Font printFont, Brush brush)>();
 
-                // A selected pallet is required: its Foreground and Background are read without a
-                // null check.
+                // Without a selected pallet the caption is black and the background is not set.
                 var isSelectedPallet = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected == true);
 
                 if (!request.IsPreview)
                 {
                     textPositions = new List<(string text, PointF point, Font printFont, Brush brush)>
                     {
-                        (request.Text, new PointF(600f, 1683f), printFont, string.IsNullOrEmpty(isSelectedPallet.Foreground) == true ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(isSelectedPallet.Foreground)))
+                        (request.Text, new PointF(600f, 1683f), printFont, string.IsNullOrEmpty(isSelectedPallet?.Foreground) == true ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(isSelectedPallet.Foreground)))
                     };
                 }
 
@@ -148,7 +146,7 @@ namespace SelfUI.Handlers
                     using (var g = Graphics.FromImage(canvas))
                     {
                         // Arkaplanı ayarla (renk veya teme)
-                        if (!string.IsNullOrEmpty(isSelectedPallet.Background))
+                        if (!string.IsNullOrEmpty(isSelectedPallet?.Background))
                         {
                             Color backgroundColor = ColorTranslator.FromHtml(isSelectedPallet.Background);
                             g.Clear(backgroundColor);
@@ -225,6 +223,7 @@ namespace SelfUI.Handlers
                             SizeF txtsize = g.MeasureString(text, fonts);
                             g.TranslateTransform(point.X, point.Y);
                             g.DrawString(text, fonts, brush, new PointF(-txtsize.Width / 2, -txtsize.Height / 2));
+                            if (brush != Brushes.Black) brush.Dispose();
                             // The reset keeps the translation from shifting anything drawn
                             // afterwards.
                             g.ResetTransform();
