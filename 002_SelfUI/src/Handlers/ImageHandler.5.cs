@@ -101,11 +101,11 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                var fontCollection = new PrivateFontCollection();
+                using var fontCollection = new PrivateFontCollection();
                 fontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
                 // The font loads from the bundled Ubuntu-Regular file, and Families[0] is the one
                 // family that file adds.
-                var font = new Font(fontCollection.Families[0], 28);
+                using var font = new Font(fontCollection.Families[0], 28);
 
                 var texts = new List<(string Text, PointF Location, Font Font, Brush Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
@@ -113,8 +113,8 @@ namespace SelfUI.Handlers
                 {
                     texts = new List<(string Text, PointF Location, Font Font, Brush Brush)>
                     {
-                        (request.Text, new PointF(57, 1430), font, string.IsNullOrEmpty(pallete.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground))),
-                        (request.Text, new PointF(648, 1430), font, string.IsNullOrEmpty(pallete.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
+                        (request.Text, new PointF(57, 1430), font, string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground))),
+                        (request.Text, new PointF(648, 1430), font, string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
                     };
                 }
 
@@ -171,11 +171,13 @@ namespace SelfUI.Handlers
                             }
                         }
 
-                        // If no theme has a layer, theme is null here. The exception is caught
-                        // below and a failed response is returned.
-                        using (var foregroundImage = new Bitmap(theme.Layer))
+                        // If no theme has a layer, theme is null here and no layer is drawn.
+                        if (theme != null)
                         {
-                            graphics.DrawImage(foregroundImage, 0, 0, 1200, 1800);
+                            using (var foregroundImage = new Bitmap(theme.Layer))
+                            {
+                                graphics.DrawImage(foregroundImage, 0, 0, 1200, 1800);
+                            }
                         }
                         foreach (var (image, location, size) in inputFileNames)
                         {
@@ -236,6 +238,7 @@ namespace SelfUI.Handlers
                             graphics.TranslateTransform(Location.X, Location.Y);
                             graphics.RotateTransform(270);
                             graphics.DrawString(Text, Font, Brush, new PointF(-(size.Width / 2), -(size.Height / 2)));
+                            if (Brush != Brushes.Black) Brush.Dispose();
                             // This clears the rotation so the next caption starts from an
                             // untransformed canvas.
                             graphics.ResetTransform();
