@@ -118,11 +118,12 @@ namespace SelfUI.Handlers
 
                     using (var memoryStreams = new MemoryStream())
                     {
-                        var image = surface.Snapshot();
+                        using var image = surface.Snapshot();
                         using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(memoryStreams);
                         }
+                        memoryStreams.Position = 0;
 
                         var images = new List<(Bitmap imagem, Point localizacao, System.Drawing.Size size)>();
                         if (!request.IsPreview)
@@ -147,22 +148,21 @@ namespace SelfUI.Handlers
                         }
                     
 
-                        var privateFontCollection = new System.Drawing.Text.PrivateFontCollection();
+                        using var privateFontCollection = new System.Drawing.Text.PrivateFontCollection();
                         privateFontCollection.AddFontFile(Path.Combine($"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}", "Resources", "Fonts", "Ubuntu-Regular.ttf"));
 
-                        var fonte = new Font(privateFontCollection.Families[0], 28f);
+                        using var fonte = new Font(privateFontCollection.Families[0], 28f);
 
                         var textos = new List<(string texto, PointF localizacao, Font fonte, Brush cor)>();
-                        // The palette is used without a null check below. With no selected
-                        // palette, a NullReferenceException is caught and the method returns
-                        // Success=false.
+                        // With no selected palette the text is black and the background is not
+                        // set.
                         var pallet = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
                         if (!request.IsPreview)
                         {
                             textos = new List<(string texto, PointF localizacao, Font fonte, Brush cor)>
                         {
-                            (request.Text, new PointF(304f, 1725f), fonte, string.IsNullOrEmpty(pallet.Foreground)? Brushes.Black: new SolidBrush(ColorTranslator.FromHtml(pallet.Foreground))),
-                            (request.Text, new PointF(900f, 1725f), fonte, string.IsNullOrEmpty(pallet.Foreground)? Brushes.Black: new SolidBrush(ColorTranslator.FromHtml(pallet.Foreground))),
+                            (request.Text, new PointF(304f, 1725f), fonte, string.IsNullOrEmpty(pallet?.Foreground)? Brushes.Black: new SolidBrush(ColorTranslator.FromHtml(pallet.Foreground))),
+                            (request.Text, new PointF(900f, 1725f), fonte, string.IsNullOrEmpty(pallet?.Foreground)? Brushes.Black: new SolidBrush(ColorTranslator.FromHtml(pallet.Foreground))),
                         };
                         }
 
@@ -203,7 +203,7 @@ namespace SelfUI.Handlers
                         {
                             using (var graphics = Graphics.FromImage(finalImage))
                             {
-                                if(!string.IsNullOrEmpty(pallet.Background))
+                                if(!string.IsNullOrEmpty(pallet?.Background))
                                 {
                                     var color = ColorTranslator.FromHtml(pallet.Background);
                                     graphics.Clear(color);
@@ -271,6 +271,7 @@ namespace SelfUI.Handlers
                                     // on this one.
                                     graphics.TranslateTransform(localizacao.X, localizacao.Y);
                                     graphics.DrawString(texto, fonteTexto, cor, new PointF(-textSize.Width / 2, -textSize.Height / 2));
+                                    if (cor != Brushes.Black) cor.Dispose();
 
                                     graphics.ResetTransform();
                                 }
