@@ -171,9 +171,10 @@ namespace SelfUI.Handlers
                 {
                     // The SVG render is encoded to PNG so System.Drawing can read it back and draw
                     // it onto the final bitmap.
-                    SKImage image = surface.Snapshot();
-                    SKData data = image.Encode(SKEncodedImageFormat.Png, 100);
+                    using SKImage image = surface.Snapshot();
+                    using SKData data = image.Encode(SKEncodedImageFormat.Png, 100);
                     data.SaveTo(bitmapStream);
+                    bitmapStream.Position = 0;
 
                     #region Prepare tuple for additional items
 
@@ -200,16 +201,15 @@ namespace SelfUI.Handlers
 
                     // LOAD EMBADED FONT
 
-                    PrivateFontCollection privateFonts = new();
+                    using PrivateFontCollection privateFonts = new();
                     privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
 
                     // Use the embedded font
-                    Font embedFont = new(privateFonts.Families[0], (request.Text?.Length>30?0.36f : 0.40f)*100);
+                    using Font embedFont = new(privateFonts.Families[0], (request.Text?.Length>30?0.36f : 0.40f)*100);
 
                     List<(string text, PointF point, Font font, Brush brush)> Text = [];
 
-                    // If no palette is selected, pallete is null and reading its colours throws,
-                    // which ends in the error response.
+                    // If no palette is selected, the text is black and the background is not set.
                     PalleteModel pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
                     if (!request.IsPreview)
                     {
@@ -219,7 +219,7 @@ namespace SelfUI.Handlers
                      (  text : request.Text.Length > 30? request.Text.Replace(" ",Environment.NewLine) : request.Text
                         , point : new PointF(310, (request.Text.Length>30?1700:1710))
                         , font : embedFont
-                        , brush : !string.IsNullOrEmpty(pallete.Foreground) ? new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)) : Brushes.Black)
+                        , brush : !string.IsNullOrEmpty(pallete?.Foreground) ? new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)) : Brushes.Black)
                      ];
                     }
 
@@ -254,12 +254,12 @@ namespace SelfUI.Handlers
                     #endregion
 
                     // Prepare final image
-                    Bitmap finalBitmap = new(1200, 1800);
+                    using Bitmap finalBitmap = new(1200, 1800);
 
 
                     using Graphics graphics = Graphics.FromImage(finalBitmap);
                     // Apply Clear Color
-                    if (!string.IsNullOrEmpty(pallete.Background))
+                    if (!string.IsNullOrEmpty(pallete?.Background))
                     {
                         // Without a background colour the new bitmap stays transparent under the
                         // theme print.
@@ -317,6 +317,7 @@ namespace SelfUI.Handlers
                         // drawing at minus half the measured size centres multi-line text on it.
                         graphics.TranslateTransform(point.X, point.Y);
                         graphics.DrawString(text, font, brush, new PointF(-textSize.Width / 2, -textSize.Height / 2));
+                        if (brush != Brushes.Black) brush.Dispose();
                         // Resets so the next text entry is not offset by this translation.
                         graphics.ResetTransform();
                     }
