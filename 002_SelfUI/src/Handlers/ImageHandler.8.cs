@@ -112,11 +112,13 @@ namespace SelfUI.Handlers
 
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        SKImage image = surface.Snapshot();
+                        using (SKImage image = surface.Snapshot())
                         using (SKData data = image.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(stream);
                         }
+                        // Rewound so the sheet below reads the PNG from its start.
+                        stream.Position = 0;
 
                         // Logos, QR codes and text are built only for final output, and previews
                         // keep these lists empty. Each pair of positions is 600 apart in x, one
