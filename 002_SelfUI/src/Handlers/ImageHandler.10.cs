@@ -51,9 +51,12 @@ namespace SelfUI.Handlers
                 // Placeholder images
                 var resultPlaceholer = new List<(Bitmap, Point, Size)>();
                 // Brightness is truncated to an int before adjustment.
-                using (var original1 = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var original2 = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var original3 = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(captureds[0].Path))
+                using (var original1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(captureds[1].Path))
+                using (var original2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(captureds[2].Path))
+                using (var original3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     // Slots are 540 square with a 10 px gap: 30–570, 580–1120 and 1130–1670
                     // vertically. The copies are needed because the using block disposes the
@@ -87,12 +90,12 @@ namespace SelfUI.Handlers
 
                 // An unreadable or missing font file throws here, and the catch turns that into a
                 // failed response.
-                var privateFonts = new PrivateFontCollection();
+                using var privateFonts = new PrivateFontCollection();
                 // Load custom font from file
                 privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts", "Ubuntu-Regular.ttf"));
                 // Size 28 is in points, the default unit for this Font constructor.
-                var fontFamily = new Font(privateFonts.Families[0], 28);
+                using var fontFamily = new Font(privateFonts.Families[0], 28);
 
                 var placeHolder = new List<(string, PointF, Font, Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
@@ -140,7 +143,7 @@ namespace SelfUI.Handlers
                         // Draw placeholders
                         foreach (var (bitmap, point, size) in resultPlaceholer)
                         {
-                            var resizedBitmap = ScaleByWidth(bitmap, size.Width);
+                            using var resizedBitmap = ScaleByWidth(bitmap, size.Width);
                             using (var croppedBitmap = CropCenter(resizedBitmap, size.Width, size.Height))
                             {
                                 croppedBitmap.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -200,6 +203,7 @@ namespace SelfUI.Handlers
                             // is the centre of the photo column (30 + 540/2).
                             var textPosition = new PointF(point.X - (textSize.Width / 2), point.Y - (textSize.Height / 2));
                             g.DrawString(text, font, brush, textPosition);
+                            if (brush != Brushes.Black) brush.Dispose();
                         }
                     }
 
@@ -278,9 +282,12 @@ namespace SelfUI.Handlers
 
                 // Placeholder images
                 var resultPlaceholer = new List<(Bitmap, Point, Size)>();
-                using (var original1 = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var original2 = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var original3 = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(captureds[0].Path))
+                using (var original1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(captureds[1].Path))
+                using (var original2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(captureds[2].Path))
+                using (var original3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     // The same 540 square slots with 10 px gaps; the copies survive the using
                     // block that disposes the adjusted originals.
@@ -308,11 +315,11 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                var privateFonts = new PrivateFontCollection();
+                using var privateFonts = new PrivateFontCollection();
                 // Load custom font from file
                 privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                var fontFamily = new Font(privateFonts.Families[0], 28);
+                using var fontFamily = new Font(privateFonts.Families[0], 28);
 
                 var placeHolder = new List<(string, PointF, Font, Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
@@ -355,7 +362,7 @@ namespace SelfUI.Handlers
                         // Draw placeholders
                         foreach (var (bitmap, point, size) in resultPlaceholer)
                         {
-                            var resizedBitmap = ScaleByWidth(bitmap, size.Width);
+                            using var resizedBitmap = ScaleByWidth(bitmap, size.Width);
                             using (var croppedBitmap = CropCenter(resizedBitmap, size.Width, size.Height))
                             {
                                 croppedBitmap.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -410,6 +417,7 @@ namespace SelfUI.Handlers
                             // photo column.
                             var textPosition = new PointF(point.X - (textSize.Width / 2), point.Y - (textSize.Height / 2));
                             g.DrawString(text, font, brush, textPosition);
+                            if (brush != Brushes.Black) brush.Dispose();
                         }
                     }
 

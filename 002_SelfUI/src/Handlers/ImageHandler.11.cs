@@ -50,8 +50,10 @@ namespace SelfUI.Handlers
                 // Only the first two selected captures are used, and any extra selections are
                 // ignored. Each adjusted bitmap is copied before its using block disposes it, and
                 // the copies are disposed after drawing.
-                using (var image1 = AdjustBrightness(new Bitmap(list[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image2 = AdjustBrightness(new Bitmap(list[1].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(list[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(list[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
                 {
                     // The sheet is two 600-pixel-wide strips side by side, and each capture
                     // appears once per strip. The right-hand slots are the left ones shifted by
@@ -83,9 +85,9 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                PrivateFontCollection fonts = new PrivateFontCollection();
+                using PrivateFontCollection fonts = new PrivateFontCollection();
                 fonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                Font font = new Font(fonts.Families[0], 28);
+                using Font font = new Font(fonts.Families[0], 28);
 
                 var texts = new List<(string text, PointF point, Font font, Brush foreground)>();
 
@@ -135,7 +137,7 @@ namespace SelfUI.Handlers
 
                     foreach (var i in image)
                     {
-                        var resized = ScaleByWidth(i.image, i.size.Width);
+                        using var resized = ScaleByWidth(i.image, i.size.Width);
                         using var cropped = CropCenter(resized, i.size.Width, i.size.Height);
                         cropped.RotateFlip(RotateFlipType.RotateNoneFlipNone);
 
@@ -184,6 +186,7 @@ namespace SelfUI.Handlers
                         // high at (300, 1725) starts at (200, 1705).
                         PointF topLeft = new PointF(t.point.X - textSize.Width / 2, t.point.Y - (textSize.Height / 2));
                         g.DrawString(t.text, t.font, t.foreground, topLeft);
+                        if (t.foreground != Brushes.Black) t.foreground.Dispose();
                     }
                 }
 
@@ -245,17 +248,20 @@ namespace SelfUI.Handlers
                 list = list.Where(c => c.IsSelected).ToList();
 
                 var image = new List<(Bitmap image, Point point, Size size)>();
-                using (var image1 = AdjustBrightness(new Bitmap(list[0].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(list[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
                 {
                     // The small slots below fit the margins: 60 + 525 = 585, a 30-pixel gap to
                     // 615, and 615 + 525 = 1140, leaving 60 pixels on the right.
                     image.Add((new Bitmap(image1), new Point(60, 60), new Size(1080, 1050)));
                 }
-                using (var image2 = AdjustBrightness(new Bitmap(list[1].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(list[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
                 {
                     image.Add((new Bitmap(image2), new Point(60, 1140), new Size(525, 480)));
                 }
-                using (var image3 = AdjustBrightness(new Bitmap(list[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(list[2].Path))
+                using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     image.Add((new Bitmap(image3), new Point(615, 1140), new Size(525, 480)));
                 }
@@ -278,9 +284,9 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                PrivateFontCollection fonts = new PrivateFontCollection();
+                using PrivateFontCollection fonts = new PrivateFontCollection();
                 fonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                Font font = new Font(fonts.Families[0], 36);
+                using Font font = new Font(fonts.Families[0], 36);
 
                 var texts = new List<(string text, PointF point, Font font, Brush foreground)>();
 
@@ -337,7 +343,7 @@ namespace SelfUI.Handlers
 
                     foreach (var i in image)
                     {
-                        var resized = ScaleByWidth(i.image, i.size.Width);
+                        using var resized = ScaleByWidth(i.image, i.size.Width);
                         using var cropped = CropCenter(resized, i.size.Width, i.size.Height);
                         cropped.RotateFlip(RotateFlipType.RotateNoneFlipNone);
 
@@ -389,6 +395,7 @@ namespace SelfUI.Handlers
 
                         // Restaurar la transformación de coordenadas original
                         g.ResetTransform();
+                        if (t.foreground != Brushes.Black) t.foreground.Dispose();
                     }
 
                     image.Clear();

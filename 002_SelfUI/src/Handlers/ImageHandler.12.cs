@@ -57,13 +57,16 @@ namespace SelfUI.Handlers
                 List<(Bitmap Image, Point Position, Size Size)> photoBitmapsToOverlay = new List<(Bitmap Image, Point Position, Size Size)>();
                 // Each adjusted photo is copied with new Bitmap so the copy outlives these using
                 // blocks. The copies are disposed after they are drawn on the canvas.
-                using (var baseBitmap = AdjustBrightness(new Bitmap(captureds[0].Path),
+                using (var baseSource = new Bitmap(captureds[0].Path))
+                using (var baseBitmap = AdjustBrightness(baseSource,
                     (int)MainViewModel.Instance.Brightness))
                 {
-                    using (var overlayBitmap = AdjustBrightness(new Bitmap(captureds[1].Path),
+                    using (var overlaySource = new Bitmap(captureds[1].Path))
+                    using (var overlayBitmap = AdjustBrightness(overlaySource,
                         (int)MainViewModel.Instance.Brightness))
                     {
-                        using (var overlayBitmap2 = AdjustBrightness(new Bitmap(captureds[2].Path),
+                        using (var overlaySource2 = new Bitmap(captureds[2].Path))
+                        using (var overlayBitmap2 = AdjustBrightness(overlaySource2,
                             (int)MainViewModel.Instance.Brightness))
                         {
                             // Slots are 540 px squares at y = 30, 580 and 1130, leaving 10 px
@@ -94,14 +97,14 @@ namespace SelfUI.Handlers
                     (GenerateQRCode(request.OutputPath, 110, 110), new Point(460, 1680), new Size(110, 110))
                     };
 
-                var privateFontCollection = new PrivateFontCollection();
+                using var privateFontCollection = new PrivateFontCollection();
                 // A missing font file throws here, and the catch turns that into a failed
                 // response.
                 privateFontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts","Ubuntu-Regular.ttf"));
 
                 // Size 28 is in points, the default unit for this Font constructor.
-                var font = new Font(privateFontCollection.Families[0], 28);
+                using var font = new Font(privateFontCollection.Families[0], 28);
 
                 var textsToOverlay = new List<(string Content, PointF Position, Font Font, System.Drawing.Brush Brush)>();
                 // With no selected palette or an empty Foreground, the caption is black.
@@ -152,7 +155,7 @@ namespace SelfUI.Handlers
                         // top of the photo corners.
                         foreach (var overlay in photoBitmapsToOverlay)
                         {
-                            var scaledBitmap = ScaleByWidth(overlay.Image, overlay.Size.Width);
+                            using var scaledBitmap = ScaleByWidth(overlay.Image, overlay.Size.Width);
                             using (var croppedBitmap = CropCenter(scaledBitmap, overlay.Size.Width, overlay.Size.Height))
                             {
                                 croppedBitmap.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -198,6 +201,7 @@ namespace SelfUI.Handlers
                             // column. For text measuring 200 by 40 it is drawn from (200, 1710).
                             var textPosition = new PointF(textOverlay.Position.X - textSize.Width / 2, textOverlay.Position.Y - textSize.Height / 2);
                             g.DrawString(textOverlay.Content, textOverlay.Font, textOverlay.Brush, textPosition);
+                            if (textOverlay.Brush != Brushes.Black) textOverlay.Brush.Dispose();
                         }
                     }
 
@@ -270,13 +274,16 @@ namespace SelfUI.Handlers
 
                 List<(Bitmap Image, Point Position, Size Size)> photoBitmapsToOverlay = new List<(Bitmap Image, Point Position, Size Size)>();
                 // Copies outlive the using blocks and are disposed after drawing.
-                using (var baseBitmap = AdjustBrightness(new Bitmap(captureds[0].Path),
+                using (var baseSource = new Bitmap(captureds[0].Path))
+                using (var baseBitmap = AdjustBrightness(baseSource,
                     (int)MainViewModel.Instance.Brightness))
                 {
-                    using (var overlayBitmap = AdjustBrightness(new Bitmap(captureds[1].Path),
+                    using (var overlaySource = new Bitmap(captureds[1].Path))
+                    using (var overlayBitmap = AdjustBrightness(overlaySource,
                         (int)MainViewModel.Instance.Brightness))
                     {
-                        using (var overlayBitmap2 = AdjustBrightness(new Bitmap(captureds[2].Path),
+                        using (var overlaySource2 = new Bitmap(captureds[2].Path))
+                        using (var overlayBitmap2 = AdjustBrightness(overlaySource2,
                             (int)MainViewModel.Instance.Brightness))
                         {
                             // Slots are 540 px squares at y = 30, 580 and 1130 with 10 px gaps.
@@ -302,11 +309,11 @@ namespace SelfUI.Handlers
                     (GenerateQRCode(request.OutputPath, 110, 110), new Point(460, 1680), new Size(110, 110))
                     };
 
-                var privateFontCollection = new PrivateFontCollection();
+                using var privateFontCollection = new PrivateFontCollection();
                 privateFontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts","Ubuntu-Regular.ttf"));
 
-                var font = new Font(privateFontCollection.Families[0], 28);
+                using var font = new Font(privateFontCollection.Families[0], 28);
 
                 var textsToOverlay = new List<(string Content, PointF Position, Font Font, System.Drawing.Brush Brush)>();
                 // An empty or missing palette colour falls back to black; an unparsable one fails
@@ -349,7 +356,7 @@ namespace SelfUI.Handlers
                         // Stickers are drawn after the photos and so sit over their corners.
                         foreach (var overlay in photoBitmapsToOverlay)
                         {
-                            var scaledBitmap = ScaleByWidth(overlay.Image, overlay.Size.Width);
+                            using var scaledBitmap = ScaleByWidth(overlay.Image, overlay.Size.Width);
                             using (var croppedBitmap = CropCenter(scaledBitmap, overlay.Size.Width, overlay.Size.Height))
                             {
                                 croppedBitmap.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -391,6 +398,7 @@ namespace SelfUI.Handlers
                             // The caption is centred on (300, 1730) using its measured size.
                             var textPosition = new PointF(textOverlay.Position.X - textSize.Width / 2, textOverlay.Position.Y - textSize.Height / 2);
                             g.DrawString(textOverlay.Content, textOverlay.Font, textOverlay.Brush, textPosition);
+                            if (textOverlay.Brush != Brushes.Black) textOverlay.Brush.Dispose();
                         }
                     }
 

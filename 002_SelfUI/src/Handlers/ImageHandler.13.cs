@@ -51,9 +51,12 @@ namespace SelfUI.Handlers
                 // still has at least three entries.
                 cc = cc.Where(c => c.IsSelected == true).ToList();
                 var pictures = new List<(Bitmap, Point, Size)>();
-                using (var image1 = AdjustBrightness(new Bitmap(cc[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image2 = AdjustBrightness(new Bitmap(cc[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image3 = AdjustBrightness(new Bitmap(cc[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(cc[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(cc[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(cc[2].Path))
+                using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     // Copies are taken because the brightness-adjusted sources are disposed when
                     // this using block ends. The copies are disposed after they are drawn. Cells
@@ -79,9 +82,9 @@ namespace SelfUI.Handlers
                         (GenerateQRCode(request.OutputPath, 110, 110),new Point(460, 1680), new Size(110, 110))
                     }; ;
                 }
-                var pfc = new PrivateFontCollection();
+                using var pfc = new PrivateFontCollection();
                 pfc.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                var font = new Font(pfc.Families[0], 28);
+                using var font = new Font(pfc.Families[0], 28);
                 var strings = new List<(string, PointF, Font, Brush)>();
                 var pallette = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected == true);
                 if (!request.IsPreview)
@@ -119,7 +122,8 @@ namespace SelfUI.Handlers
 
                         foreach (var picture in pictures)
                         {
-                            using (var bmp = CropCenter(ScaleByWidth(picture.Item1, picture.Item3.Width), picture.Item3.Width, picture.Item3.Height))
+                            using (var scaled = ScaleByWidth(picture.Item1, picture.Item3.Width))
+                            using (var bmp = CropCenter(scaled, picture.Item3.Width, picture.Item3.Height))
                             {
                                 bmp.RotateFlip(RotateFlipType.RotateNoneFlipNone);
                                 graphics.DrawImage(bmp, new Rectangle(picture.Item2, picture.Item3));
@@ -162,6 +166,7 @@ namespace SelfUI.Handlers
                             // from (200,1710).
                             var point = new PointF(str.Item2.X - (size.Width / 2), str.Item2.Y - (size.Height / 2));
                             graphics.DrawString(str.Item1, str.Item3, str.Item4, point);
+                            if (str.Item4 != Brushes.Black) str.Item4.Dispose();
                         }
                     }
 
@@ -231,10 +236,14 @@ namespace SelfUI.Handlers
 
                 cc = cc.Where(c => c.IsSelected == true).ToList();
                 var pictures = new List<(Bitmap, Point, Size)>();
-                using (var image1 = AdjustBrightness(new Bitmap(cc[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image2 = AdjustBrightness(new Bitmap(cc[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image3 = AdjustBrightness(new Bitmap(cc[2].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image4 = AdjustBrightness(new Bitmap(cc[3].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(cc[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(cc[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(cc[2].Path))
+                using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
+                using (var source4 = new Bitmap(cc[3].Path))
+                using (var image4 = AdjustBrightness(source4, (int)MainViewModel.Instance.Brightness))
                 {
                     pictures.Add((new Bitmap(image1), new Point(30, 30), new Size(555, 800)));
                     pictures.Add((new Bitmap(image2), new Point(30, 860), new Size(555, 800)));
@@ -259,9 +268,9 @@ namespace SelfUI.Handlers
                         (GenerateQRCode(request.OutputPath, 110, 110),new Point(480, 1675), new Size(110, 110))
                     }; ;
                 }
-                var pfc = new PrivateFontCollection();
+                using var pfc = new PrivateFontCollection();
                 pfc.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                var font = new Font(pfc.Families[0], 28);
+                using var font = new Font(pfc.Families[0], 28);
                 var strings = new List<(string, PointF, Font, Brush)>();
                 var pallette = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected == true);
                 if (!request.IsPreview)
@@ -307,7 +316,8 @@ namespace SelfUI.Handlers
 
                         foreach (var picture in pictures)
                         {
-                            using (var bmp = CropCenter(ScaleByWidth(picture.Item1, picture.Item3.Width), picture.Item3.Width, picture.Item3.Height))
+                            using (var scaled = ScaleByWidth(picture.Item1, picture.Item3.Width))
+                            using (var bmp = CropCenter(scaled, picture.Item3.Width, picture.Item3.Height))
                             {
                                 bmp.RotateFlip(RotateFlipType.RotateNoneFlipNone);
                                 graphics.DrawImage(bmp, new Rectangle(picture.Item2, picture.Item3));
@@ -351,6 +361,7 @@ namespace SelfUI.Handlers
                             var size = graphics.MeasureString(str.Item1, str.Item3);
                             var point = new PointF(str.Item2.X - (size.Width / 2), str.Item2.Y - (size.Height / 2));
                             graphics.DrawString(str.Item1, str.Item3, str.Item4, point);
+                            if (str.Item4 != Brushes.Black) str.Item4.Dispose();
                         }
                     }
 

@@ -78,16 +78,19 @@ public static partial class ImageHandler
 
             var imagesBitmap = new List<(Bitmap image, Point point, Size size)>();
 
+            using var firstSource = new Bitmap(images[0].Path);
             using var firstImage = AdjustBrightness(
-                new Bitmap(images[0].Path),
+                firstSource,
                 (int)MainViewModel.Instance.Brightness);
 
+            using var secondSource = new Bitmap(images[1].Path);
             using var secondImage = AdjustBrightness(
-                new Bitmap(images[1].Path),
+                secondSource,
                 (int)MainViewModel.Instance.Brightness);
 
+            using var thirdSource = new Bitmap(images[2].Path);
             using var thirdImage = AdjustBrightness(
-                new Bitmap(images[2].Path),
+                thirdSource,
                 (int)MainViewModel.Instance.Brightness);
 
             // Slots are 540 px squares at x=30 with 10 px gaps: 30–570, 580–1120 and 1130–1670.
@@ -135,7 +138,7 @@ public static partial class ImageHandler
 
 
             // Font collections
-            var customFont = new PrivateFontCollection();
+            using var customFont = new PrivateFontCollection();
             customFont.AddFontFile(
                 Path.Combine(
                     Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
@@ -145,7 +148,7 @@ public static partial class ImageHandler
                     )
                 );
 
-            var fontStyle = new Font(customFont.Families[0], 28);
+            using var fontStyle = new Font(customFont.Families[0], 28);
 
 
             var texts = new List<(string text, PointF point, Font font, Brush brush)>();
@@ -236,6 +239,7 @@ public static partial class ImageHandler
                 );
 
                 gGraphics.DrawString(tuple.text, tuple.font, tuple.brush, startingPoint);
+                if (tuple.brush != Brushes.Black) tuple.brush.Dispose();
             }
 
             imagesBitmap.Clear();
@@ -292,6 +296,7 @@ public static partial class ImageHandler
         // There is no scaling first, so this takes the central 266×354 source pixels (about 3:4).
         // A large capture gives a tight cut.
         var newImage = CropCenter(image, 266, 354); // 266 354
+        if (decupeCode is null or "") qrCodeImage.Dispose();
 
         return new ImageProcessResponse
         {
@@ -325,9 +330,9 @@ public static partial class ImageHandler
             ColorTranslator.FromHtml("#FFF9D9"),
             true);
 
-        var rounded = MakeCornersRounded(qrBitmap, 100);
+        using var rounded = MakeCornersRounded(qrBitmap, 100);
 
-        var resized = ResizeImage(rounded, 200, 200);
+        using var resized = ResizeImage(rounded, 200, 200);
 
         var bitmap = ConvertBitmapToBitmapImage(resized);
 
@@ -443,7 +448,7 @@ public static partial class ImageHandler
         // The weights sum to 1, so white stays 255 and pure red becomes about 77.
         var filter = new AForge.Imaging.Filters.Grayscale(0.3, 0.59, 0.11);
 
-        var result = filter.Apply(resultImage);
+        using var result = filter.Apply(resultImage);
 
         return (Bitmap)result.Clone();
     }

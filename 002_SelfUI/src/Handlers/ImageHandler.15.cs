@@ -71,7 +71,7 @@ namespace SelfUI.Handlers
                                 // failure below.
                                 if (serverResponseModel.Status)
                                 {
-                                    using (Bitmap decodedImage = new Bitmap(Base64ToImage(serverResponseModel.Base64Captured)))
+                                    using (Bitmap decodedImage = (Bitmap)Base64ToImage(serverResponseModel.Base64Captured))
                                     {
                                         // The clone lets the returned image outlive decodedImage,
                                         // which is disposed when this using block ends.

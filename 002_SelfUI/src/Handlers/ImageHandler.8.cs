@@ -144,9 +144,9 @@ namespace SelfUI.Handlers
                             };
                         }
 
-                        PrivateFontCollection pfs = new PrivateFontCollection();
+                        using PrivateFontCollection pfs = new PrivateFontCollection();
                         pfs.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                        Font font = new Font(pfs.Families[0], 28);
+                        using Font font = new Font(pfs.Families[0], 28);
 
                         var texts = new List<(string text, PointF position, Font font, Brush brush)>();
                         // A selected pallet is required, because its Background is read below even
@@ -250,6 +250,7 @@ namespace SelfUI.Handlers
                                 // The reset keeps this item's offset from being added to the next
                                 // one.
                                 graphics.ResetTransform();
+                                if (item.brush != Brushes.Black) item.brush.Dispose();
                             }
 
                             logos.Clear();
@@ -312,7 +313,8 @@ namespace SelfUI.Handlers
                 List<(Bitmap bitmap, Point position, Size size)> pictures = new List<(Bitmap, Point, Size)>();
                 // The brightened image is copied again because brightImage is disposed at the end
                 // of this block.
-                using (Bitmap brightImage = AdjustBrightness(new Bitmap(captures[0].Path), (int)MainViewModel.Instance.Brightness))
+                using (Bitmap sourceImage = new Bitmap(captures[0].Path))
+                using (Bitmap brightImage = AdjustBrightness(sourceImage, (int)MainViewModel.Instance.Brightness))
                 {
                     pictures.Add((bitmap: new Bitmap(brightImage), position: new Point(0, 0), size: new Size(1200, 1800)));
                 }

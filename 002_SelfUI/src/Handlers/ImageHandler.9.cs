@@ -55,9 +55,12 @@ namespace SelfUI.Handlers
 
                 List<(Bitmap, Point, Size)> _Captured = new List<(Bitmap, Point, Size)>();
                 // Brightness is cast to int, so any fraction is truncated.
-                using (var image1 = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image2 = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image3 = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(captureds[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(captureds[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(captureds[2].Path))
+                using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     // new Bitmap(image1) gives an independent copy that stays valid after
                     // image1..3 are disposed at the end of this block.
@@ -89,11 +92,11 @@ namespace SelfUI.Handlers
                     };
 
                 // Text
-                PrivateFontCollection privateFontCollection = new PrivateFontCollection();
+                using PrivateFontCollection privateFontCollection = new PrivateFontCollection();
                 // If this font file is missing, the exception is caught below and the whole print
                 // fails.
                 privateFontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                Font customFont = new Font(privateFontCollection.Families[0], 28);
+                using Font customFont = new Font(privateFontCollection.Families[0], 28);
                 List<(string, PointF, Font, Brush)> _Text = new List<(string, PointF, Font, Brush)>();
                 // With no selected palette, or an empty Foreground, the caption is drawn in black.
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
@@ -142,7 +145,7 @@ namespace SelfUI.Handlers
                         {
                             // The slot width is passed first, then the slot width and height,
                             // giving a 540×540 image for the slot.
-                            var resizedImage = ScaleByWidth(item.Item1, item.Item3.Width);
+                            using var resizedImage = ScaleByWidth(item.Item1, item.Item3.Width);
                             using (var croppedImage = CropCenter(resizedImage, item.Item3.Width, item.Item3.Height))
                             {
                                 croppedImage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -187,6 +190,7 @@ namespace SelfUI.Handlers
                             // 1710).
                             var rectangle = new PointF(item.Item2.X - (_measurements.Width / 2), item.Item2.Y - (_measurements.Height / 2));
                             g.DrawString(item.Item1, item.Item3, item.Item4, rectangle);
+                            if (item.Item4 != Brushes.Black) item.Item4.Dispose();
                         }
                     }
 
@@ -258,9 +262,12 @@ namespace SelfUI.Handlers
                 captureds = captureds.Where(c => c.IsSelected).ToList();
 
                 List<(Bitmap, Point, Size)> _Captured = new List<(Bitmap, Point, Size)>();
-                using (var image1 = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image2 = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var image3 = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var source1 = new Bitmap(captureds[0].Path))
+                using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
+                using (var source2 = new Bitmap(captureds[1].Path))
+                using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
+                using (var source3 = new Bitmap(captureds[2].Path))
+                using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     _Captured.Add((new Bitmap(image1), new Point(30, 30), new Size(540, 540)));
                     // Slots are 540 px tall with a 10 px gap: 30, 580, 1130.
@@ -287,9 +294,9 @@ namespace SelfUI.Handlers
                     };
 
                 // Text
-                PrivateFontCollection privateFontCollection = new PrivateFontCollection();
+                using PrivateFontCollection privateFontCollection = new PrivateFontCollection();
                 privateFontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                Font customFont = new Font(privateFontCollection.Families[0], 28);
+                using Font customFont = new Font(privateFontCollection.Families[0], 28);
                 List<(string, PointF, Font, Brush)> _Text = new List<(string, PointF, Font, Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
                 if (!request.IsPreview)
@@ -329,7 +336,7 @@ namespace SelfUI.Handlers
                         // stickers, caption.
                         foreach (var item in _Captured)
                         {
-                            var resizedImage = ScaleByWidth(item.Item1, item.Item3.Width);
+                            using var resizedImage = ScaleByWidth(item.Item1, item.Item3.Width);
                             using (var croppedImage = CropCenter(resizedImage, item.Item3.Width, item.Item3.Height))
                             {
                                 croppedImage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
@@ -371,6 +378,7 @@ namespace SelfUI.Handlers
                             // 1730) starts at (200, 1710).
                             var rectangle = new PointF(item.Item2.X - (_measurements.Width / 2), item.Item2.Y - (_measurements.Height / 2));
                             g.DrawString(item.Item1, item.Item3, item.Item4, rectangle);
+                            if (item.Item4 != Brushes.Black) item.Item4.Dispose();
                         }
                     }
 
