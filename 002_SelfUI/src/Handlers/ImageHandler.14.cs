@@ -288,7 +288,7 @@ public static partial class ImageHandler
         }
 
         var qrCodeImageString = !string.IsNullOrEmpty(decupeCode) ?
-            $"https://api.whatsapp.com/send/?phone=994000000000&text=Dekupe+kodu%3A+{decupeCode}+Cihaz+ad%C4%B1%3A+{deviceName}&type=phone_number&app_absent=0" :
+            $"https://api.whatsapp.com/send/?phone=994000000000&text=Dekupe+kodu%3A+{decupeCode}+Cihaz+ad%C4%B1%3A+{HttpUtility.UrlEncode(deviceName)}&type=phone_number&app_absent=0" :
             $"https://wa.me/+994{request.GalleryModel?.Phone}?text=Sehmerdaram+can+qadan+menim+uchun+.+Shekil+link+-%3E+{filePath}";
 
         var qrCodeImage = GenerateQRCode(qrCodeImageString, 115, 115);
