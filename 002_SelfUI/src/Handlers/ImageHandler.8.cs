@@ -112,11 +112,13 @@ namespace SelfUI.Handlers
 
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        SKImage image = surface.Snapshot();
+                        using (SKImage image = surface.Snapshot())
                         using (SKData data = image.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(stream);
                         }
+                        // Rewound so the sheet below reads the PNG from its start.
+                        stream.Position = 0;
 
                         // Logos, QR codes and text are built only for final output, and previews
                         // keep these lists empty. Each pair of positions is 600 apart in x, one
@@ -142,9 +144,9 @@ namespace SelfUI.Handlers
                             };
                         }
 
-                        PrivateFontCollection pfs = new PrivateFontCollection();
+                        using PrivateFontCollection pfs = new PrivateFontCollection();
                         pfs.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                        Font font = new Font(pfs.Families[0], 28);
+                        using Font font = new Font(pfs.Families[0], 28);
 
                         var texts = new List<(string text, PointF position, Font font, Brush brush)>();
                         // A selected pallet is required, because its Background is read below even
@@ -248,6 +250,7 @@ namespace SelfUI.Handlers
                                 // The reset keeps this item's offset from being added to the next
                                 // one.
                                 graphics.ResetTransform();
+                                if (item.brush != Brushes.Black) item.brush.Dispose();
                             }
 
                             logos.Clear();
@@ -310,7 +313,8 @@ namespace SelfUI.Handlers
                 List<(Bitmap bitmap, Point position, Size size)> pictures = new List<(Bitmap, Point, Size)>();
                 // The brightened image is copied again because brightImage is disposed at the end
                 // of this block.
-                using (Bitmap brightImage = AdjustBrightness(new Bitmap(captures[0].Path), (int)MainViewModel.Instance.Brightness))
+                using (Bitmap sourceImage = new Bitmap(captures[0].Path))
+                using (Bitmap brightImage = AdjustBrightness(sourceImage, (int)MainViewModel.Instance.Brightness))
                 {
                     pictures.Add((bitmap: new Bitmap(brightImage), position: new Point(0, 0), size: new Size(1200, 1800)));
                 }
