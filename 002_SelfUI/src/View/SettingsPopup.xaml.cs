@@ -15,6 +15,8 @@ namespace SelfUI.View
     public partial class SettingsPopup
     {
         private DispatcherTimer Timer { get; set; }
+        private static string AdminPin => System.Configuration.ConfigurationManager.AppSettings["AdminPin"];
+        private static AutoUpdater.CheckForUpdateEventHandler manualUpdateHandler;
    
         public SettingsPopup()
         {
@@ -45,7 +47,7 @@ namespace SelfUI.View
         {
             // Every button closes the popup when the PIN does not match; only the matching PIN
             // performs an action.
-            if (password.Password == "3686")
+            if (password.Password == AdminPin)
             {
                 // Devices are stopped before the page switches to MenuPage.
                 MainViewModel.Instance.StopDevices();
@@ -75,7 +77,7 @@ namespace SelfUI.View
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            if (password.Password == "3686")
+            if (password.Password == AdminPin)
             {
                 // This ends the process at once, without closing windows normally.
                 Environment.Exit(0);
@@ -90,7 +92,7 @@ private void Button_Click_4(object sender, RoutedEventArgs e)
 {
     try
     {
-        if (password.Password != "3686")
+        if (password.Password != AdminPin)
         {
             Close();
             return;
@@ -108,14 +110,15 @@ private void Button_Click_4(object sender, RoutedEventArgs e)
         AutoUpdater.RunUpdateAsAdmin = true;
         AutoUpdater.OpenDownloadPage = true;
 
-        AutoUpdater.CheckForUpdateEvent += args =>
+        AutoUpdater.CheckForUpdateEvent -= manualUpdateHandler;
+        AutoUpdater.CheckForUpdateEvent += manualUpdateHandler = args =>
         {
             if (args.Error == null)
             {
                 if (args.IsUpdateAvailable)
                 {
                     // Yeni sürüm var, otomatik indirip uygulayacak
-                    LogHandler.Log($"Manual Update: New Version: {args.InstalledVersion} - Current Version: {args.CurrentVersion}");
+                    LogHandler.Log($"Manual Update: New Version: {args.CurrentVersion} - Current Version: {args.InstalledVersion}");
 
                 
                     // If the download fails, the application keeps running on the current version.
