@@ -66,7 +66,7 @@ namespace SelfUI.View
 
         private void Storyboard_Completed(object sender, EventArgs e)
         {
-            ViewModel.MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Visible;
+            ViewModel.MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace SelfUI.View
                     }
 
                     System.Drawing.Imaging.ImageCodecInfo encoderSettings = null;
-                    System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageDecoders();
+                    System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                     foreach (System.Drawing.Imaging.ImageCodecInfo encoder in encoders)
                     {
                         if (encoder.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid)
@@ -233,8 +233,9 @@ namespace SelfUI.View
                                 copies += 1;
 
                             Manager.DnpHandlers.DnpResult pr = Manager.DnpHandlers.DnpHandler.Print(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, copies, isLoveCard);
-                            // Only a successful print uploads, shows the printer popup and
-                            // advances the page.
+                            // Only a successful print uploads and shows the printer popup; a
+                            // failed one shows the error popup. Both advance the page, since the
+                            // session is already closed.
                             if (pr.Success)
                             {
                                 ViewModel.MainViewModel.Instance.BlurRadius = 10;
@@ -248,6 +249,16 @@ namespace SelfUI.View
                                 // countdown stays off meanwhile.
                                 printerPopup.ShowDialog();
 
+                                ViewModel.MainViewModel.Instance.BlurRadius = 0;
+                                ViewModel.MainViewModel.Instance.IsRemainTimeEnable = true;
+                                ViewModel.MainViewModel.Instance.NextCameraPage();
+                            }
+                            else
+                            {
+                                ViewModel.MainViewModel.Instance.BlurRadius = 10;
+                                ViewModel.MainViewModel.Instance.IsRemainTimeEnable = false;
+                                Handlers.LogHandler.Log("Dnp Printer Hata: " + pr.Message, true);
+                                new ErrorPopup(pr.Message, 60).ShowDialog();
                                 ViewModel.MainViewModel.Instance.BlurRadius = 0;
                                 ViewModel.MainViewModel.Instance.IsRemainTimeEnable = true;
                                 ViewModel.MainViewModel.Instance.NextCameraPage();
@@ -307,6 +318,16 @@ namespace SelfUI.View
                                 PrinterPopup printerPopup = new PrinterPopup();
                                 printerPopup.ShowDialog();
 
+                                ViewModel.MainViewModel.Instance.BlurRadius = 0;
+                                ViewModel.MainViewModel.Instance.IsRemainTimeEnable = true;
+                                ViewModel.MainViewModel.Instance.NextCameraPage();
+                            }
+                            else
+                            {
+                                ViewModel.MainViewModel.Instance.BlurRadius = 10;
+                                ViewModel.MainViewModel.Instance.IsRemainTimeEnable = false;
+                                Handlers.LogHandler.Log("Kodak Printer Hata: " + pr.Message, true);
+                                new ErrorPopup(pr.Message, 60).ShowDialog();
                                 ViewModel.MainViewModel.Instance.BlurRadius = 0;
                                 ViewModel.MainViewModel.Instance.IsRemainTimeEnable = true;
                                 ViewModel.MainViewModel.Instance.NextCameraPage();

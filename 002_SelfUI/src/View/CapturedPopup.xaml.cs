@@ -121,7 +121,7 @@ namespace SelfUI.View
                         // The loop keeps the last codec whose FormatID is JPEG. If none matches,
                         // the plain JPEG save below runs without the quality setting.
                         System.Drawing.Imaging.ImageCodecInfo jpegEncoder = null;
-                        System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageDecoders();
+                        System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                         foreach (System.Drawing.Imaging.ImageCodecInfo encoder in encoders)
                         {
                             if (encoder.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid)
@@ -228,8 +228,8 @@ namespace SelfUI.View
                                 if (MainViewModel.Instance.Device.Group == GROUP_TYPES.VELVALIN && MainViewModel.Instance.Menu.Type == MENU_TYPES.CINEDATE)
                                     printCount++;
 
-                                // If the print fails, nothing is shown and the page stays as it
-                                // is; the popup still closes.
+                                // If the print fails, the error is logged and shown, and the page
+                                // moves on as after a print, since the session is already closed.
                                 DnpResult printResult = DnpHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, IsPolacard);
                                 if (printResult.Success)
                                 {
@@ -243,6 +243,12 @@ namespace SelfUI.View
                                     PrinterPopup printerPopup = new PrinterPopup();
                                     printerPopup.ShowDialog();
 
+                                    MainViewModel.Instance.NextCameraPage();
+                                }
+                                else
+                                {
+                                    LogHandler.Log("Dnp Printer Hata: " + printResult.Message, true);
+                                    new ErrorPopup(printResult.Message, 60).ShowDialog();
                                     MainViewModel.Instance.NextCameraPage();
                                 }
                             }
@@ -302,6 +308,12 @@ namespace SelfUI.View
                                     PrinterPopup printerPopup = new PrinterPopup();
                                     printerPopup.ShowDialog();
 
+                                    MainViewModel.Instance.NextCameraPage();
+                                }
+                                else
+                                {
+                                    LogHandler.Log("Kodak Printer Hata: " + printResult.Message, true);
+                                    new ErrorPopup(printResult.Message, 60).ShowDialog();
                                     MainViewModel.Instance.NextCameraPage();
                                 }
                             }

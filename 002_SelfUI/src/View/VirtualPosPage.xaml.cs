@@ -59,7 +59,7 @@ namespace SelfUI.View
             int dashBeforeCaret = tb.Text.Substring(0, caretIndex).Count(c => c == '-');
             // The caret moves by the change in dashes ahead of it, so it stays next to the digit
             // the user just typed.
-            int newDashBeforeCaret = formatted.Substring(0, caretIndex + (formatted.Length - tb.Text.Length)).Count(c => c == '-');
+            int newDashBeforeCaret = formatted.Substring(0, Math.Max(0, caretIndex + (formatted.Length - tb.Text.Length))).Count(c => c == '-');
             int caretShift = newDashBeforeCaret - dashBeforeCaret;
 
             // Assigning Text raises TextChanged again. That pass finds the text already formatted,
