@@ -16,7 +16,7 @@ namespace SelfUI.View
     {
         private DispatcherTimer Timer { get; set; }
         private static string AdminPin => System.Configuration.ConfigurationManager.AppSettings["AdminPin"];
-        private static AutoUpdater.CheckForUpdateEventHandler manualUpdateHandler;
+        private static bool manualUpdateHandlerAdded;
    
         public SettingsPopup()
         {
@@ -110,8 +110,8 @@ private void Button_Click_4(object sender, RoutedEventArgs e)
         AutoUpdater.RunUpdateAsAdmin = true;
         AutoUpdater.OpenDownloadPage = true;
 
-        AutoUpdater.CheckForUpdateEvent -= manualUpdateHandler;
-        AutoUpdater.CheckForUpdateEvent += manualUpdateHandler = args =>
+        // The handler is added on the first press only, so each check runs it once.
+        if (!manualUpdateHandlerAdded) AutoUpdater.CheckForUpdateEvent += args =>
         {
             if (args.Error == null)
             {
@@ -141,6 +141,7 @@ private void Button_Click_4(object sender, RoutedEventArgs e)
                 LogHandler.Log($"Manual update check error: {args.Error.Message}");
             }
         };
+        manualUpdateHandlerAdded = true;
 
         // XML update URL
         AutoUpdater.Start("https://updates.example/update/selfui/version.xml");

@@ -1775,8 +1775,8 @@ namespace SelfUI.ViewModel
 				RemainTime = 60;
 				if (Remain < 0)
 					Remain = 0;
-				// The move-on test compares Paid with the full Price. Discount is not part of it.
-				if (Paid >= Paper.Price)
+				// The move-on test counts the Discount with Paid, so it moves on when Remain reaches 0.
+				if (Paid + Discount >= Paper.Price)
 				{
 					// NextCashPage creates WPF pages, so it is queued on the UI dispatcher.
 					Application.Current.Dispatcher.BeginInvoke(() =>
@@ -2824,6 +2824,8 @@ namespace SelfUI.ViewModel
 						// blocks on the processing result, and a WPF window needs an STA thread
 						// with its own dispatcher.
 						BiometricWaitingPopup popup = null;
+						// Set once the popup is loaded, so the close below waits until it exists.
+						System.Threading.ManualResetEventSlim popupShown = new System.Threading.ManualResetEventSlim();
 						// This method may run off the UI thread, so the blur and the countdown
 						// pause go through the application dispatcher.
 						System.Windows.Application.Current.Dispatcher.Invoke(() =>
@@ -2835,6 +2837,7 @@ namespace SelfUI.ViewModel
 						{
 							popup = new BiometricWaitingPopup();
 							popup.Topmost = true;
+							popup.Loaded += (sender, e) => popupShown.Set();
 							popup.ShowDialog();
 						});
 						popupThread.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -2845,6 +2848,7 @@ namespace SelfUI.ViewModel
 						}
 						finally
 						{
+							popupShown.Wait();
 							if (popup != null)
 							{
 								// The popup belongs to the popup thread, so it is closed through
