@@ -16,7 +16,9 @@ namespace SelfUI.Handlers
             {
                 // Matches the exact, case-sensitive name "server" without extension, and returns
                 // only the first match or null.
-                var process = Process.GetProcesses().ToList().FirstOrDefault(p => p.ProcessName.Equals("server"));
+                var processes = Process.GetProcesses();
+                var process = processes.FirstOrDefault(p => p.ProcessName.Equals("server"));
+                foreach (var other in processes.Where(p => p != process)) other.Dispose();
                 return process;
             }
             catch (Exception ex)
@@ -29,10 +31,16 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var process = GetProcess();
-                // Only the first matching process is killed, and this call does not wait for it to
-                // exit.
-                if (process != null) process.Kill();
+                using (var process = GetProcess())
+                {
+                    // Only the first matching process is killed, and this call waits for it to
+                    // exit.
+                    if (process != null)
+                    {
+                        process.Kill();
+                        process.WaitForExit();
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -46,19 +54,21 @@ namespace SelfUI.Handlers
             {
                 // Stops any running instance first so a restart leaves one server.
                 KillProcess();
-                var process = new Process();
-                // "server.exe" is resolved in the current directory. If the app runs from
-                // elsewhere, the start fails.
-                process.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-                process.StartInfo.FileName = "server.exe";
-                process.StartInfo.Arguments = "";
+                using (var process = new Process())
+                {
+                    // "server.exe" is resolved in the current directory. If the app runs from
+                    // elsewhere, the start fails.
+                    process.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
+                    process.StartInfo.FileName = "server.exe";
+                    process.StartInfo.Arguments = "";
 
-                // The "runas" verb works only with shell execute. It asks for elevation, and a
-                // declined prompt throws, which is rethrown.
-                process.StartInfo.UseShellExecute = true;
-                process.StartInfo.Verb = "runas";
+                    // The "runas" verb works only with shell execute. It asks for elevation, and a
+                    // declined prompt throws, which is rethrown.
+                    process.StartInfo.UseShellExecute = true;
+                    process.StartInfo.Verb = "runas";
 
-                process.Start();
+                    process.Start();
+                }
             }
             catch (Exception ex)
             {
@@ -71,8 +81,11 @@ namespace SelfUI.Handlers
             try
             {
                 // True for any process named "server", not only one started by RunProcess.
-                if (GetProcess() != null) return true;
-                else return false;
+                using (var process = GetProcess())
+                {
+                    if (process != null) return true;
+                    else return false;
+                }
             }
             catch (Exception ex)
             {
