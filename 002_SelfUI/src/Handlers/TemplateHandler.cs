@@ -306,26 +306,33 @@ namespace SelfUI.Handlers
 
             try
             {
-                string response;
+                string response = null;
                 if (DatabaseHandler.CheckInternet())
                 {
-                    // FTP request to download colors.txt
-                    FtpWebRequest request = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                    request.Method = WebRequestMethods.Ftp.DownloadFile;
-                    request.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                    using (FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse())
-                    using (Stream responseStream = ftpResponse.GetResponseStream())
-                    using (StreamReader reader = new StreamReader(responseStream))
+                    try
                     {
-                        if (!File.Exists(localFilePath))
-                            File.Create(localFilePath).Close();
-                        // Read the file contents into a string
-                        response = reader.ReadToEnd();
-                        File.WriteAllText(localFilePath, response);
+                        // FTP request to download colors.txt
+                        FtpWebRequest request = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                        request.Method = WebRequestMethods.Ftp.DownloadFile;
+                        request.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
+
+                        using (FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse())
+                        using (Stream responseStream = ftpResponse.GetResponseStream())
+                        using (StreamReader reader = new StreamReader(responseStream))
+                        {
+                            if (!File.Exists(localFilePath))
+                                File.Create(localFilePath).Close();
+                            // Read the file contents into a string
+                            response = reader.ReadToEnd();
+                            File.WriteAllText(localFilePath, response);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHandler.Log($"Could not download colors, the local file is used: {ex.Message}", false);
                     }
                 }
-                else
+                if (response == null)
                 {
                     if (!File.Exists(localFilePath))
                         File.Create(localFilePath).Close();
@@ -378,56 +385,64 @@ namespace SelfUI.Handlers
 
                 try
                 {
-                    List<string> localFiles;
+                    List<string> localFiles = null;
                     if (DatabaseHandler.CheckInternet())
                     {
-
-                        // Get the list of files from the FTP folder
-                        FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                        fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                        using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
-                        using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
+                        try
                         {
-                            var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                            var ftpFilesFiltered = ftpFiles
-                                .Select(f => f.Trim())
-                                .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                .Where(IsPlainFileName)
-                                .ToArray();
 
-                            // Get the list of local files
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                            // Get the list of files from the FTP folder
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
+                            fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
-                            // Download files that are on the server but not locally
-                            foreach (var file in ftpFilesFiltered)
+                            using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
+                            using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
                             {
-                                if (!localFiles.Contains(file))
+                                var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                                var ftpFilesFiltered = ftpFiles
+                                    .Select(f => f.Trim())
+                                    .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                    .Where(IsPlainFileName)
+                                    .ToArray();
+
+                                // Get the list of local files
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+
+                                // Download files that are on the server but not locally
+                                foreach (var file in ftpFilesFiltered)
                                 {
-                                    string ftpFilePath = $"{ftpServerIP}{file}";
-                                    string localFilePath = Path.Combine(localFolderPath, file);
-                                    DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    if (!localFiles.Contains(file))
+                                    {
+                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string localFilePath = Path.Combine(localFolderPath, file);
+                                        DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    }
                                 }
-                            }
 
-                            // Delete files that are on the local computer but not on the server
-                            foreach (var file in localFiles)
-                            {
-                                if (!ftpFilesFiltered.Contains(file))
-                                    File.Delete(Path.Combine(localFolderPath, file));
-                            }
+                                // Delete files that are on the local computer but not on the server
+                                foreach (var file in localFiles)
+                                {
+                                    if (!ftpFilesFiltered.Contains(file))
+                                        File.Delete(Path.Combine(localFolderPath, file));
+                                }
 
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHandler.Log($"Could not synchronize previews, the local files are used: {ex.Message}", false);
+                            localFiles = null;
                         }
                     }
-                    else
+                    if (localFiles == null)
                     {
                         if (!Directory.Exists(localFolderPath))
                             break;
@@ -472,55 +487,63 @@ namespace SelfUI.Handlers
 
                 try
                 {
-                    List<string> localFiles;
+                    List<string> localFiles = null;
                     if (DatabaseHandler.CheckInternet())
                     {
-                        // Get the list of files from the FTP folder
-                        FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                        fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                        using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
-                        using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
+                        try
                         {
-                            var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                            var ftpFilesFiltered = ftpFiles
-                                .Select(f => f.Trim())
-                                .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                .Where(IsPlainFileName)
-                                .ToArray();
+                            // Get the list of files from the FTP folder
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
+                            fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
-                            // Get the list of local files
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
-
-                            // Download files that are on the server but not locally
-                            foreach (var file in ftpFilesFiltered)
+                            using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
+                            using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
                             {
-                                if (!localFiles.Contains(file))
+                                var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                                var ftpFilesFiltered = ftpFiles
+                                    .Select(f => f.Trim())
+                                    .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                    .Where(IsPlainFileName)
+                                    .ToArray();
+
+                                // Get the list of local files
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+
+                                // Download files that are on the server but not locally
+                                foreach (var file in ftpFilesFiltered)
                                 {
-                                    string ftpFilePath = $"{ftpServerIP}{file}";
-                                    string localFilePath = Path.Combine(localFolderPath, file);
-                                    DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    if (!localFiles.Contains(file))
+                                    {
+                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string localFilePath = Path.Combine(localFolderPath, file);
+                                        DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    }
                                 }
-                            }
 
-                            // Delete files that are on the local computer but not on the server
-                            foreach (var file in localFiles)
-                            {
-                                if (!ftpFilesFiltered.Contains(file))
-                                    File.Delete(Path.Combine(localFolderPath, file));
-                            }
+                                // Delete files that are on the local computer but not on the server
+                                foreach (var file in localFiles)
+                                {
+                                    if (!ftpFilesFiltered.Contains(file))
+                                        File.Delete(Path.Combine(localFolderPath, file));
+                                }
 
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHandler.Log($"Could not synchronize prints, the local files are used: {ex.Message}", false);
+                            localFiles = null;
                         }
                     }
-                    else
+                    if (localFiles == null)
                     {
                         if (!Directory.Exists(localFolderPath))
                             break;
@@ -567,55 +590,63 @@ namespace SelfUI.Handlers
 
                 try
                 {
-                    List<string> localFiles;
+                    List<string> localFiles = null;
                     if (DatabaseHandler.CheckInternet())
                     {
-                        // Get the list of files from the FTP folder
-                        FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                        fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                        using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
-                        using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
+                        try
                         {
-                            var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                            var ftpFilesFiltered = ftpFiles
-                            .Select(f => f.Trim())
-                            .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                            .Where(IsPlainFileName)
-                            .ToArray();
+                            // Get the list of files from the FTP folder
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
+                            fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
-                            // Get the list of local files
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
-
-                            // Download files that are on the server but not locally
-                            foreach (var file in ftpFilesFiltered)
+                            using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
+                            using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
                             {
-                                if (!localFiles.Contains(file))
+                                var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                                var ftpFilesFiltered = ftpFiles
+                                .Select(f => f.Trim())
+                                .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                .Where(IsPlainFileName)
+                                .ToArray();
+
+                                // Get the list of local files
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+
+                                // Download files that are on the server but not locally
+                                foreach (var file in ftpFilesFiltered)
                                 {
-                                    string ftpFilePath = $"{ftpServerIP}{file}";
-                                    string localFilePath = Path.Combine(localFolderPath, file);
-                                    DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    if (!localFiles.Contains(file))
+                                    {
+                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string localFilePath = Path.Combine(localFolderPath, file);
+                                        DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    }
                                 }
-                            }
 
-                            // Delete files that are on the local computer but not on the server
-                            foreach (var file in localFiles)
-                            {
-                                if (!ftpFilesFiltered.Contains(file))
-                                    File.Delete(Path.Combine(localFolderPath, file));
-                            }
+                                // Delete files that are on the local computer but not on the server
+                                foreach (var file in localFiles)
+                                {
+                                    if (!ftpFilesFiltered.Contains(file))
+                                        File.Delete(Path.Combine(localFolderPath, file));
+                                }
 
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHandler.Log($"Could not synchronize stickers, the local files are used: {ex.Message}", false);
+                            localFiles = null;
                         }
                     }
-                    else
+                    if (localFiles == null)
                     {
                         if (!Directory.Exists(localFolderPath))
                             break;
@@ -661,55 +692,63 @@ namespace SelfUI.Handlers
 
                 try
                 {
-                    List<string> localFiles;
+                    List<string> localFiles = null;
                     if (DatabaseHandler.CheckInternet())
                     {
-                        // Get the list of files from the FTP folder
-                        FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                        fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                        using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
-                        using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
+                        try
                         {
-                            var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                            var ftpFilesFiltered = ftpFiles
-                                .Select(f => f.Trim())
-                                .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                .Where(IsPlainFileName)
-                                .ToArray();
+                            // Get the list of files from the FTP folder
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
+                            fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
-                            // Get the list of local files
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
-
-                            // Download files that are on the server but not locally
-                            foreach (var file in ftpFilesFiltered)
+                            using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
+                            using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
                             {
-                                if (!localFiles.Contains(file))
+                                var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                                var ftpFilesFiltered = ftpFiles
+                                    .Select(f => f.Trim())
+                                    .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                    .Where(IsPlainFileName)
+                                    .ToArray();
+
+                                // Get the list of local files
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+
+                                // Download files that are on the server but not locally
+                                foreach (var file in ftpFilesFiltered)
                                 {
-                                    string ftpFilePath = $"{ftpServerIP}{file}";
-                                    string localFilePath = Path.Combine(localFolderPath, file);
-                                    DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    if (!localFiles.Contains(file))
+                                    {
+                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string localFilePath = Path.Combine(localFolderPath, file);
+                                        DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    }
                                 }
-                            }
 
-                            // Delete files that are on the local computer but not on the server
-                            foreach (var file in localFiles)
-                            {
-                                if (!ftpFilesFiltered.Contains(file))
-                                    File.Delete(Path.Combine(localFolderPath, file));
-                            }
+                                // Delete files that are on the local computer but not on the server
+                                foreach (var file in localFiles)
+                                {
+                                    if (!ftpFilesFiltered.Contains(file))
+                                        File.Delete(Path.Combine(localFolderPath, file));
+                                }
 
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHandler.Log($"Could not synchronize live views, the local files are used: {ex.Message}", false);
+                            localFiles = null;
                         }
                     }
-                    else
+                    if (localFiles == null)
                     {
                         if (!Directory.Exists(localFolderPath))
                             break;
@@ -725,7 +764,7 @@ namespace SelfUI.Handlers
                         {
                             var fileName = Path.GetFileNameWithoutExtension(file);
                             var fN = fileName.Split('-')[0];
-                            var frameIndex = fileName.Split('-')[1];
+                            var frameIndex = fileName.Split('-').ElementAtOrDefault(1);
                             // Compare the file name (without extension) with the theme preview
                             if (Path.GetFileNameWithoutExtension(fN) == Path.GetFileNameWithoutExtension(theme.Preview))
                             {
@@ -758,55 +797,63 @@ namespace SelfUI.Handlers
 
                 try
                 {
-                    List<string> localFiles;
+                    List<string> localFiles = null;
                     if (DatabaseHandler.CheckInternet())
                     {
-                        // Get the list of files from the FTP folder
-                        FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
-                        fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-
-                        using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
-                        using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
+                        try
                         {
-                            var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                            var ftpFilesFiltered = ftpFiles
-                                .Select(f => f.Trim())
-                                .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                .Where(IsPlainFileName)
-                                .ToArray();
+                            // Get the list of files from the FTP folder
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
+                            fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
-                            // Get the list of local files
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
-
-                            // Download files that are on the server but not locally
-                            foreach (var file in ftpFilesFiltered)
+                            using (FtpWebResponse fileListResponse = (FtpWebResponse)fileListRequest.GetResponse())
+                            using (StreamReader reader = new StreamReader(fileListResponse.GetResponseStream()))
                             {
-                                if (!localFiles.Contains(file))
+                                var ftpFiles = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                                var ftpFilesFiltered = ftpFiles
+                                    .Select(f => f.Trim())
+                                    .Where(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                    .Where(IsPlainFileName)
+                                    .ToArray();
+
+                                // Get the list of local files
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+
+                                // Download files that are on the server but not locally
+                                foreach (var file in ftpFilesFiltered)
                                 {
-                                    string ftpFilePath = $"{ftpServerIP}{file}";
-                                    string localFilePath = Path.Combine(localFolderPath, file);
-                                    DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    if (!localFiles.Contains(file))
+                                    {
+                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string localFilePath = Path.Combine(localFolderPath, file);
+                                        DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
+                                    }
                                 }
-                            }
 
-                            // Delete files that are on the local computer but not on the server
-                            foreach (var file in localFiles)
-                            {
-                                if (!ftpFilesFiltered.Contains(file))
-                                    File.Delete(Path.Combine(localFolderPath, file));
-                            }
+                                // Delete files that are on the local computer but not on the server
+                                foreach (var file in localFiles)
+                                {
+                                    if (!ftpFilesFiltered.Contains(file))
+                                        File.Delete(Path.Combine(localFolderPath, file));
+                                }
 
-                            localFiles = Directory.GetFiles(localFolderPath, "*.*")
-                                                  .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
-                                                  .Select(Path.GetFileName)
-                                                  .ToList();
+                                localFiles = Directory.GetFiles(localFolderPath, "*.*")
+                                                      .Where(file => file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
+                                                      .Select(Path.GetFileName)
+                                                      .ToList();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHandler.Log($"Could not synchronize layers, the local files are used: {ex.Message}", false);
+                            localFiles = null;
                         }
                     }
-                    else
+                    if (localFiles == null)
                     {
                         if (!Directory.Exists(localFolderPath))
                             break;
@@ -949,11 +996,20 @@ namespace SelfUI.Handlers
             request.Method = WebRequestMethods.Ftp.DownloadFile;
             request.Credentials = new NetworkCredential(username, password);
 
-            using (FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse())
-            using (Stream responseStream = ftpResponse.GetResponseStream())
-            using (FileStream fileStream = new FileStream(localFilePath, FileMode.Create))
+            try
             {
-                responseStream.CopyTo(fileStream);
+                using (FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse())
+                using (Stream responseStream = ftpResponse.GetResponseStream())
+                using (FileStream fileStream = new FileStream(localFilePath, FileMode.Create))
+                {
+                    responseStream.CopyTo(fileStream);
+                }
+            }
+            catch
+            {
+                // A partly written file would pass for a downloaded one at the next sync.
+                File.Delete(localFilePath);
+                throw;
             }
         }
 
