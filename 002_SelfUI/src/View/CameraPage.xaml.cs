@@ -66,7 +66,7 @@ namespace SelfUI.View
 
         private void Storyboard_Completed(object sender, EventArgs e)
         {
-            ViewModel.MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Hidden;
+            ViewModel.MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Visible;
         }
 
         /// <summary>
