@@ -1775,8 +1775,8 @@ namespace SelfUI.ViewModel
 				RemainTime = 60;
 				if (Remain < 0)
 					Remain = 0;
-				// The move-on test counts the Discount with Paid, so it moves on when Remain reaches 0.
-				if (Paid + Discount >= Paper.Price)
+				// It moves on once Remain, which counts the Discount, reaches 0.
+				if (Remain <= 0)
 				{
 					// NextCashPage creates WPF pages, so it is queued on the UI dispatcher.
 					Application.Current.Dispatcher.BeginInvoke(() =>
