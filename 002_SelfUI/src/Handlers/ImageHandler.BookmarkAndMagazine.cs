@@ -28,8 +28,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool temporaryAdded = false;
-
                 string rootPath = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
                 List<CapturedModel> captures = new List<CapturedModel>();
                 captures.AddRange(request.Captureds.Where(x => x.IsSelected));
@@ -37,13 +35,12 @@ namespace SelfUI.Handlers
                 // Padding files are numbered after the selected shots. With one selected shot the
                 // list gets captured_2.jpg, captured_3.jpg and captured_4.jpg, and with none it
                 // gets captured_1 to captured_4. With four or more selected, nothing is added.
-                int line = captures.Count + 1;
+                int nextNumber = captures.Count + 1;
                 while (captures.Count < 4)
                 {
-                    string pt = $"{rootPath}{line}.jpg";
-                    captures.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = pt });
-                    line++;
-                    temporaryAdded = true;
+                    string path = $"{rootPath}{nextNumber}.jpg";
+                    captures.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = path });
+                    nextNumber++;
                 }
                 // Every padded entry is selected, so the count stays at four or more and indexes 0
                 // and 1 below always exist.
@@ -292,8 +289,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool temporaryAdded = false;
-
                 List<CapturedModel> captures = new List<CapturedModel>();
                 // All captures are taken before filtering, and the theme preview is used only when
                 // the list is completely empty. If captures exist but none is selected,
@@ -305,7 +300,6 @@ namespace SelfUI.Handlers
                     // This needs a selected theme; without one it throws and the error response is
                     // returned.
                     captures.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected).Preview });
-                    temporaryAdded = true;
                 }
 
                 captures = captures.Where(x => x.IsSelected).ToList();

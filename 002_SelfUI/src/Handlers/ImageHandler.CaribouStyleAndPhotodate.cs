@@ -25,7 +25,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool usePreview = false;                
                 var path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
 
                 List<CapturedModel> list = new List<CapturedModel>();
@@ -41,12 +40,11 @@ namespace SelfUI.Handlers
                     string imagepath = $"{path}{index}.jpg";
                     list.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = imagepath });
                     index++;
-                    usePreview = true;
                 }
 
                 list = list.Where(c => c.IsSelected).ToList();
 
-                var image = new List<(Bitmap image, Point point, Size size)>();
+                var photos = new List<(Bitmap image, Point point, Size size)>();
                 // Only the first two selected captures are used, and any extra selections are
                 // ignored. Each adjusted bitmap is copied before its using block disposes it, and
                 // the copies are disposed after drawing.
@@ -58,10 +56,10 @@ namespace SelfUI.Handlers
                     // The sheet is two 600-pixel-wide strips side by side, and each capture
                     // appears once per strip. The right-hand slots are the left ones shifted by
                     // 600.
-                    image.Add((new Bitmap(image1), new Point(60, 60), new Size(480, 480)));
-                    image.Add((new Bitmap(image2), new Point(60, 1140), new Size(480, 480)));
-                    image.Add((new Bitmap(image1), new Point(660, 60), new Size(480, 480)));
-                    image.Add((new Bitmap(image2), new Point(660, 1140), new Size(480, 480)));
+                    photos.Add((new Bitmap(image1), new Point(60, 60), new Size(480, 480)));
+                    photos.Add((new Bitmap(image2), new Point(60, 1140), new Size(480, 480)));
+                    photos.Add((new Bitmap(image1), new Point(660, 60), new Size(480, 480)));
+                    photos.Add((new Bitmap(image2), new Point(660, 1140), new Size(480, 480)));
                 }
 
                 var imageLogo = new List<(Bitmap image, Point point, Size size)>();
@@ -131,11 +129,11 @@ namespace SelfUI.Handlers
                     // bitmap stay transparent.
                     if(!string.IsNullOrEmpty(theme?.Print))
                     {
-                        using var topImg = new Bitmap(theme?.Print);
-                        g.DrawImage(topImg, 0, 0, 1200, 1800);
+                        using var printImage = new Bitmap(theme?.Print);
+                        g.DrawImage(printImage, 0, 0, 1200, 1800);
                     }                   
 
-                    foreach (var i in image)
+                    foreach (var i in photos)
                     {
                         using var resized = ScaleByWidth(i.image, i.size.Width);
                         using var cropped = CropCenter(resized, i.size.Width, i.size.Height);
@@ -157,8 +155,8 @@ namespace SelfUI.Handlers
 
                     foreach (var i in imageLogo)
                     {
-                        using var logoCasero = new Bitmap(i.image);
-                        g.DrawImage(logoCasero, new Rectangle(i.point, i.size));
+                        using var logoImage = new Bitmap(i.image);
+                        g.DrawImage(logoImage, new Rectangle(i.point, i.size));
                         i.image.Dispose();
                     }
 
@@ -190,7 +188,7 @@ namespace SelfUI.Handlers
                     }
                 }
 
-                image.Clear();
+                photos.Clear();
                 imageLogo.Clear();
                 image_qrcode.Clear();
                 imageStricker.Clear();
@@ -229,7 +227,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool usePreview = false;
                 var path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
 
                 List<CapturedModel> list = new List<CapturedModel>();
@@ -242,28 +239,27 @@ namespace SelfUI.Handlers
                     string imagepath = $"{path}{index}.jpg";
                     list.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = imagepath });
                     index++;
-                    usePreview = true;
                 }
 
                 list = list.Where(c => c.IsSelected).ToList();
 
-                var image = new List<(Bitmap image, Point point, Size size)>();
+                var photos = new List<(Bitmap image, Point point, Size size)>();
                 using (var source1 = new Bitmap(list[0].Path))
                 using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
                 {
                     // The small slots below fit the margins: 60 + 525 = 585, a 30-pixel gap to
                     // 615, and 615 + 525 = 1140, leaving 60 pixels on the right.
-                    image.Add((new Bitmap(image1), new Point(60, 60), new Size(1080, 1050)));
+                    photos.Add((new Bitmap(image1), new Point(60, 60), new Size(1080, 1050)));
                 }
                 using (var source2 = new Bitmap(list[1].Path))
                 using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
                 {
-                    image.Add((new Bitmap(image2), new Point(60, 1140), new Size(525, 480)));
+                    photos.Add((new Bitmap(image2), new Point(60, 1140), new Size(525, 480)));
                 }
                 using (var source3 = new Bitmap(list[2].Path))
                 using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
-                    image.Add((new Bitmap(image3), new Point(615, 1140), new Size(525, 480)));
+                    photos.Add((new Bitmap(image3), new Point(615, 1140), new Size(525, 480)));
                 }
 
                 var imageLogo = new List<(Bitmap image, Point point, Size size)>();
@@ -337,11 +333,11 @@ namespace SelfUI.Handlers
 
                     if (!string.IsNullOrEmpty(theme?.Print))
                     {
-                        using var topImg = new Bitmap(theme?.Print);
-                        g.DrawImage(topImg, 0, 0, 1200, 1800);
+                        using var printImage = new Bitmap(theme?.Print);
+                        g.DrawImage(printImage, 0, 0, 1200, 1800);
                     }
 
-                    foreach (var i in image)
+                    foreach (var i in photos)
                     {
                         using var resized = ScaleByWidth(i.image, i.size.Width);
                         using var cropped = CropCenter(resized, i.size.Width, i.size.Height);
@@ -360,8 +356,8 @@ namespace SelfUI.Handlers
 
                     foreach (var i in imageLogo)
                     {
-                        using var logoCasero = new Bitmap(i.image);
-                        g.DrawImage(logoCasero, new Rectangle(i.point, i.size));
+                        using var logoImage = new Bitmap(i.image);
+                        g.DrawImage(logoImage, new Rectangle(i.point, i.size));
                         i.image.Dispose();
                     }
 
@@ -382,7 +378,6 @@ namespace SelfUI.Handlers
                     foreach (var t in texts)
                     {
                         SizeF textSize = g.MeasureString(t.text, t.font);
-                        PointF topLeft = new PointF(t.point.X - (textSize.Height / 2), t.point.Y + (textSize.Width / 2));
 
                         // Establecer el origen de transformación en las coordenadas donde se debe dibujar el texto
                         g.TranslateTransform(t.point.X, t.point.Y);
@@ -398,7 +393,7 @@ namespace SelfUI.Handlers
                         if (t.foreground != Brushes.Black) t.foreground.Dispose();
                     }
 
-                    image.Clear();
+                    photos.Clear();
                     imageLogo.Clear();
                     image_qrcode.Clear();
                     imageStricker.Clear();

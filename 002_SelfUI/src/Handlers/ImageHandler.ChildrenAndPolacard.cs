@@ -28,7 +28,6 @@ namespace SelfUI.Handlers
 				string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources",
 					"Images", "General", "captured_");
 
-				var isAdded = false;
 				var captureds = new List<CapturedModel>();
 				captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
 
@@ -49,7 +48,6 @@ namespace SelfUI.Handlers
 					});
 
 					numberIncrement++;
-					isAdded = true;
 				}
 
 				// Placeholders are flagged IsSelected, so this filter keeps them.
@@ -209,13 +207,13 @@ namespace SelfUI.Handlers
 				}
 
 				//Write text
-				foreach (var (text, position, font1, brush1) in texts)
+				foreach (var (text, position, textFont, textBrush) in texts)
 				{
-					SizeF textSize = graphics.MeasureString(text, font1);
+					SizeF textSize = graphics.MeasureString(text, textFont);
 					// Measuring first lets the caption be centred on its point rather than
 					// starting there.
 					PointF textLoc = new PointF(position.X - textSize.Width / 2, position.Y - textSize.Height / 2);
-					graphics.DrawString(text, font1, brush1, textLoc);
+					graphics.DrawString(text, textFont, textBrush, textLoc);
 				}
 
 				bitmaps.Clear();
@@ -257,7 +255,6 @@ namespace SelfUI.Handlers
 				string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources",
 					"Images", "General", "captured_");
 
-				var isAdded = false;
 				var captureds = new List<CapturedModel>();
 				captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
 
@@ -275,7 +272,6 @@ namespace SelfUI.Handlers
 					});
 
 					numberIncrement++;
-					isAdded = true;
 				}
 
 				captureds = captureds.Where(c => c.IsSelected).ToList();
@@ -437,24 +433,23 @@ namespace SelfUI.Handlers
 				}
 
 				//Write text
-				foreach (var (text, position, font1, brush1) in texts)
+				foreach (var (text, position, textFont, textBrush) in texts)
 				{
-					SizeF textSize = graphics.MeasureString(text, font1);
-					PointF textLoc = new PointF(position.X - textSize.Height / 2, position.Y + textSize.Width / 2);
+					SizeF textSize = graphics.MeasureString(text, textFont);
 
 					// Moves the origin to the caption point and rotates the text 90 degrees. It is
 					// then drawn offset by half its measured size, so it stays centred on that
 					// point. The transform is reset before the next caption.
 					graphics.TranslateTransform(position.X, position.Y);
 					graphics.RotateTransform(90);
-					graphics.DrawString(text, font1, brush1,
+					graphics.DrawString(text, textFont, textBrush,
 						new PointF(-textSize.Width / 2, -textSize.Height / 2));
 					graphics.ResetTransform();
-					if (brush1 != Brushes.Black) brush1.Dispose();
+					if (textBrush != Brushes.Black) textBrush.Dispose();
 				}
 
 				//Draw lines
-				using var pen3 = new Pen(Color.Black, 3)
+				using var foldLinePen = new Pen(Color.Black, 3)
 				{
 					DashStyle =
 						System.Drawing.Drawing2D.DashStyle.Dash
@@ -463,8 +458,8 @@ namespace SelfUI.Handlers
 				// The fold line sits at the canvas midpoint, y 900, inside the 100px gap between
 				// the photos at 850 and 950.
 				var startPoint = new Point(0, 900);
-				var endPoint = new Point(1200, 900);
-				graphics.DrawLine(pen3, startPoint, endPoint);
+				var endPoint = new Point(photosWidth, 900);
+				graphics.DrawLine(foldLinePen, startPoint, endPoint);
 
 				bitmaps.Clear();
 				logos.Clear();

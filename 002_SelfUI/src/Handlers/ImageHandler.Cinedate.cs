@@ -36,13 +36,13 @@ namespace SelfUI.Handlers
                 // third are never drawn.
                 while (newCaptureds.Count < 3)
                 {
-                    string outPath = $"{basePath}{captureIterator}.jpg";
+                    string placeholderPath = $"{basePath}{captureIterator}.jpg";
 
                     newCaptureds.Add(new CapturedModel
                     {
                         IsSelected = true,
                         IsPreview = true,
-                        Path = outPath
+                        Path = placeholderPath
                     });
 
                     captureIterator++;
@@ -95,23 +95,23 @@ namespace SelfUI.Handlers
                     };
                 }
 
-                using PrivateFontCollection fonts_ = new PrivateFontCollection();
+                using PrivateFontCollection fontCollection = new PrivateFontCollection();
                 // The font file is loaded from Resources\Fonts next to the executing assembly, and
                 // the caption uses its first family.
-                fonts_.AddFontFile(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"Resources\Fonts\Ubuntu-Regular.ttf"));
+                fontCollection.AddFontFile(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"Resources\Fonts\Ubuntu-Regular.ttf"));
 
-                using Font printFont = new System.Drawing.Font(fonts_.Families[0], 36);
+                using Font printFont = new System.Drawing.Font(fontCollection.Families[0], 36);
 
                 List<(string text, PointF point, Font printFont, Brush brush)> textPositions = new List<(string text, PointF point, Font printFont, Brush brush)>();
 
                 // Without a selected pallet the caption is black and the background is not set.
-                var isSelectedPallet = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected == true);
+                var selectedPallet = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected == true);
 
                 if (!request.IsPreview)
                 {
                     textPositions = new List<(string text, PointF point, Font printFont, Brush brush)>
                     {
-                        (request.Text, new PointF(600f, 1683f), printFont, string.IsNullOrEmpty(isSelectedPallet?.Foreground) == true ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(isSelectedPallet.Foreground)))
+                        (request.Text, new PointF(600f, 1683f), printFont, string.IsNullOrEmpty(selectedPallet?.Foreground) == true ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(selectedPallet.Foreground)))
                     };
                 }
 
@@ -139,23 +139,23 @@ namespace SelfUI.Handlers
                     }
                 }
 
-                var isSelectedTheme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected == true);
+                var selectedTheme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected == true);
 
                 using (var canvas = new Bitmap(1200, 1800))
                 {
                     using (var g = Graphics.FromImage(canvas))
                     {
                         // Arkaplanı ayarla (renk veya teme)
-                        if (!string.IsNullOrEmpty(isSelectedPallet?.Background))
+                        if (!string.IsNullOrEmpty(selectedPallet?.Background))
                         {
-                            Color backgroundColor = ColorTranslator.FromHtml(isSelectedPallet.Background);
+                            Color backgroundColor = ColorTranslator.FromHtml(selectedPallet.Background);
                             g.Clear(backgroundColor);
                         }
                         // The theme is drawn over the background colour across the whole canvas,
                         // so the colour shows only where the theme is transparent.
-                        if (!string.IsNullOrEmpty(isSelectedTheme?.Print))
+                        if (!string.IsNullOrEmpty(selectedTheme?.Print))
                         {
-                            using (var theme = new Bitmap(isSelectedTheme.Print))
+                            using (var theme = new Bitmap(selectedTheme.Print))
                             {
                                 g.DrawImage(theme, 0, 0, 1200, 1800);
                             }
@@ -167,8 +167,8 @@ namespace SelfUI.Handlers
                             // Each shot goes through ScaleByWidth with the frame width and
                             // CropCenter with the frame size, then is drawn into the frame
                             // rectangle.
-                            using (var logoImage = ScaleByWidth(bitmap, size.Width)) // Bitmap'in scale işlemi için Image'ı Bitmap'e dönüştür
-                            using (var croppedImage = CropCenter(logoImage, size.Width, size.Height)) // Logoyu kırp
+                            using (var scaledImage = ScaleByWidth(bitmap, size.Width)) // Bitmap'in scale işlemi için Image'ı Bitmap'e dönüştür
+                            using (var croppedImage = CropCenter(scaledImage, size.Width, size.Height)) // Logoyu kırp
                             {
                                 croppedImage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
                                 g.DrawImage(croppedImage, new Rectangle(position, size)); // Logoyu çiz
@@ -215,14 +215,14 @@ namespace SelfUI.Handlers
                             bitmap.Dispose(); // Bitmap'i serbest bırak
                         }
 
-                        foreach (var (text, point, fonts, brush) in textPositions)
+                        foreach (var (text, point, font, brush) in textPositions)
                         {
                             // The text is measured so it can be centred on its point, here (600,
                             // 1683): it is drawn at minus half its width and height from that
                             // point.
-                            SizeF txtsize = g.MeasureString(text, fonts);
+                            SizeF txtsize = g.MeasureString(text, font);
                             g.TranslateTransform(point.X, point.Y);
-                            g.DrawString(text, fonts, brush, new PointF(-txtsize.Width / 2, -txtsize.Height / 2));
+                            g.DrawString(text, font, brush, new PointF(-txtsize.Width / 2, -txtsize.Height / 2));
                             if (brush != Brushes.Black) brush.Dispose();
                             // The reset keeps the translation from shifting anything drawn
                             // afterwards.

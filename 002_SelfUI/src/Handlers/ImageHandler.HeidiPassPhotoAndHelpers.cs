@@ -34,8 +34,6 @@ public static partial class ImageHandler
     {
         try
         {
-            var addPreview = false;
-
             var previewBasePath = Path.Combine(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                 "Resources",
@@ -44,7 +42,7 @@ public static partial class ImageHandler
                 "captured_"
             );
 
-            // 1) Ham dinamik burst toplama
+            // Ham dinamik burst toplama
             var images = new List<CapturedModel>();
 
             images.AddRange(request.Captureds
@@ -67,7 +65,6 @@ public static partial class ImageHandler
                 });
 
                 nextIndex++;
-                addPreview = true;
             }
 
             // Fallbacks are marked selected, so this filter never drops the list below three
@@ -138,8 +135,8 @@ public static partial class ImageHandler
 
 
             // Font collections
-            using var customFont = new PrivateFontCollection();
-            customFont.AddFontFile(
+            using var privateFonts = new PrivateFontCollection();
+            privateFonts.AddFontFile(
                 Path.Combine(
                     Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources",
@@ -148,19 +145,19 @@ public static partial class ImageHandler
                     )
                 );
 
-            using var fontStyle = new Font(customFont.Families[0], 28);
+            using var captionFont = new Font(privateFonts.Families[0], 28);
 
 
             var texts = new List<(string text, PointF point, Font font, Brush brush)>();
 
-            var menu = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
+            var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
             if (!request.IsPreview)
             {
                 // The caption is left out of previews, along with the logo and QR. A malformed
                 // palette foreground makes FromHtml throw, which ends in the failure response.
                 texts = new List<(string text, PointF point, Font font, Brush brush)>
                 {
-                    (request.Text, new PointF(300, 1730), fontStyle, string.IsNullOrEmpty(menu?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(menu.Foreground)))
+                    (request.Text, new PointF(300, 1730), captionFont, string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
                 };
             }
 
@@ -175,17 +172,17 @@ public static partial class ImageHandler
                 if (i == 2) stickers.Add((new Bitmap(selectedStickers[i].Sticker), new Point(15, 1465), new Size(190, 190)));
             }
             
-            // 6) Base image load
+            // Base image load
             var theme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
             using var printImg = new Bitmap(1200, 1800);
-            using var gGraphics = Graphics.FromImage(printImg);
+            using var graphics = Graphics.FromImage(printImg);
             
             if (!string.IsNullOrEmpty(theme?.Print))
             {
                 using var frame = new Bitmap(theme.Print);
                 // The theme is stretched to the full page whatever its own size. Without a theme
                 // the page background stays transparent.
-                gGraphics.DrawImage(frame, 0, 0, 1200, 1800);
+                graphics.DrawImage(frame, 0, 0, 1200, 1800);
             }
 
             // Draw order sets stacking: frame, photos, logo, QR, stickers, then caption. Each
@@ -197,11 +194,11 @@ public static partial class ImageHandler
 
                 croppedImage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
 
-                gGraphics.DrawImage(croppedImage, new Rectangle(tuple.point, tuple.size));
+                graphics.DrawImage(croppedImage, new Rectangle(tuple.point, tuple.size));
 
                 // Şəklin kənarına border əlavə et
                 using var pen = new Pen(Color.Black, 2);
-                gGraphics.DrawRectangle(pen, new Rectangle(tuple.point, tuple.size));
+                graphics.DrawRectangle(pen, new Rectangle(tuple.point, tuple.size));
                 tuple.image.Dispose();
             }
 
@@ -209,27 +206,27 @@ public static partial class ImageHandler
             foreach (var tuple in logoBitmaps)
             {
                 using var img = new Bitmap(tuple.image);
-                gGraphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
+                graphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
                 tuple.image.Dispose(); // logo için
             }
 
             foreach (var tuple in qrBitmaps)
             {
                 using var img = new Bitmap(tuple.image);
-                gGraphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
+                graphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
                 tuple.image.Dispose(); // QR için
             }
 
             foreach (var tuple in stickers)
             {
                 using var img = new Bitmap(tuple.image);
-                gGraphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
+                graphics.DrawImage(img, new Rectangle(tuple.point, tuple.size));
                 tuple.image.Dispose(); // sticker için
             }
 
             foreach (var tuple in texts)
             {
-                var stringSize = gGraphics.MeasureString(tuple.text, tuple.font);
+                var stringSize = graphics.MeasureString(tuple.text, tuple.font);
 
                 // Centres the caption on (300, 1730). x=300 is the middle of the 30–570 photo
                 // column.
@@ -238,7 +235,7 @@ public static partial class ImageHandler
                     tuple.point.Y - (stringSize.Height / 2)
                 );
 
-                gGraphics.DrawString(tuple.text, tuple.font, tuple.brush, startingPoint);
+                graphics.DrawString(tuple.text, tuple.font, tuple.brush, startingPoint);
                 if (tuple.brush != Brushes.Black) tuple.brush.Dispose();
             }
 
@@ -287,11 +284,11 @@ public static partial class ImageHandler
             filePath = filePath?.Replace("Apk", countryCode == "su" ? "Work" : "Inst");
         }
 
-        var qrCodeImageString = !string.IsNullOrEmpty(decupeCode) ?
+        var qrCodeText = !string.IsNullOrEmpty(decupeCode) ?
             $"https://api.whatsapp.com/send/?phone=994000000000&text=Dekupe+kodu%3A+{decupeCode}+Cihaz+ad%C4%B1%3A+{HttpUtility.UrlEncode(deviceName)}&type=phone_number&app_absent=0" :
             $"https://wa.me/+994{request.GalleryModel?.Phone}?text=Sehmerdaram+can+qadan+menim+uchun+.+Shekil+link+-%3E+{filePath}";
 
-        var qrCodeImage = GenerateQRCode(qrCodeImageString, 115, 115);
+        var qrCodeImage = GenerateQRCode(qrCodeText, 115, 115);
 
         // There is no scaling first, so this takes the central 266×354 source pixels (about 3:4).
         // A large capture gives a tight cut.
@@ -316,11 +313,11 @@ public static partial class ImageHandler
         // goes in unencoded, so it must be digits with the country code and no '+'.
         var encodedMessage = HttpUtility.UrlEncode(message);
 
-        var wcpLink = $"https://wa.me/+{phone}?text={encodedMessage}";
+        var whatsAppLink = $"https://wa.me/+{phone}?text={encodedMessage}";
 
         using var qrGenerator = new QRCodeGenerator();
         // Level Q lets about a quarter of the code be damaged and still read.
-        using var qrData = qrGenerator.CreateQrCode(wcpLink, QRCodeGenerator.ECCLevel.Q);
+        using var qrData = qrGenerator.CreateQrCode(whatsAppLink, QRCodeGenerator.ECCLevel.Q);
         using var qrCode = new QRCode(qrData);
 
         // 20 px per module, black on a cream background. Passing true keeps the quiet zone.
@@ -334,9 +331,7 @@ public static partial class ImageHandler
 
         using var resized = ResizeImage(rounded, 200, 200);
 
-        var bitmap = ConvertBitmapToBitmapImage(resized);
-
-        return bitmap;
+        return ConvertBitmapToBitmapImage(resized);
     }
     #endregion
 
@@ -465,9 +460,7 @@ public static partial class ImageHandler
         bitmap.Save(ms, ImageFormat.Png);
         byte[] byteImage = ms.ToArray();
 
-        var base64Image = Convert.ToBase64String(byteImage);
-
-        return base64Image;
+        return Convert.ToBase64String(byteImage);
     }
     #endregion
 

@@ -22,8 +22,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool isPreview = false;
-
                 // Relative Template location
                 var templatePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Images", "General", "captured_");
@@ -47,7 +45,6 @@ namespace SelfUI.Handlers
                         Path = path
                     });
                     nextNumber++;
-                    isPreview = true;
                 }
 
                 captureds = captureds
@@ -57,24 +54,24 @@ namespace SelfUI.Handlers
                 List<(Bitmap Image, Point Position, Size Size)> photoBitmapsToOverlay = new List<(Bitmap Image, Point Position, Size Size)>();
                 // Each adjusted photo is copied with new Bitmap so the copy outlives these using
                 // blocks. The copies are disposed after they are drawn on the canvas.
-                using (var baseSource = new Bitmap(captureds[0].Path))
-                using (var baseBitmap = AdjustBrightness(baseSource,
+                using (var firstSource = new Bitmap(captureds[0].Path))
+                using (var firstImage = AdjustBrightness(firstSource,
                     (int)MainViewModel.Instance.Brightness))
                 {
-                    using (var overlaySource = new Bitmap(captureds[1].Path))
-                    using (var overlayBitmap = AdjustBrightness(overlaySource,
+                    using (var secondSource = new Bitmap(captureds[1].Path))
+                    using (var secondImage = AdjustBrightness(secondSource,
                         (int)MainViewModel.Instance.Brightness))
                     {
-                        using (var overlaySource2 = new Bitmap(captureds[2].Path))
-                        using (var overlayBitmap2 = AdjustBrightness(overlaySource2,
+                        using (var thirdSource = new Bitmap(captureds[2].Path))
+                        using (var thirdImage = AdjustBrightness(thirdSource,
                             (int)MainViewModel.Instance.Brightness))
                         {
                             // Slots are 540 px squares at y = 30, 580 and 1130, leaving 10 px
                             // between them (30 + 540 = 570). The last slot ends at 1670, above the
                             // logo row at 1690.
-                            photoBitmapsToOverlay.Add((new Bitmap(baseBitmap), new Point(30, 30), new Size(540, 540)));
-                            photoBitmapsToOverlay.Add((new Bitmap(overlayBitmap), new Point(30, 580), new Size(540, 540)));
-                            photoBitmapsToOverlay.Add((new Bitmap(overlayBitmap2), new Point(30, 1130), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(firstImage), new Point(30, 30), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(secondImage), new Point(30, 580), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(thirdImage), new Point(30, 1130), new Size(540, 540)));
                         }
                     }
                 }
@@ -243,8 +240,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool isPreview = false;
-
                 // Relative Template location
                 var templatePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Images", "General", "captured_");
@@ -265,7 +260,6 @@ namespace SelfUI.Handlers
                         Path = path
                     });
                     nextNumber++;
-                    isPreview = true;
                 }
 
                 captureds = captureds
@@ -274,22 +268,22 @@ namespace SelfUI.Handlers
 
                 List<(Bitmap Image, Point Position, Size Size)> photoBitmapsToOverlay = new List<(Bitmap Image, Point Position, Size Size)>();
                 // Copies outlive the using blocks and are disposed after drawing.
-                using (var baseSource = new Bitmap(captureds[0].Path))
-                using (var baseBitmap = AdjustBrightness(baseSource,
+                using (var firstSource = new Bitmap(captureds[0].Path))
+                using (var firstImage = AdjustBrightness(firstSource,
                     (int)MainViewModel.Instance.Brightness))
                 {
-                    using (var overlaySource = new Bitmap(captureds[1].Path))
-                    using (var overlayBitmap = AdjustBrightness(overlaySource,
+                    using (var secondSource = new Bitmap(captureds[1].Path))
+                    using (var secondImage = AdjustBrightness(secondSource,
                         (int)MainViewModel.Instance.Brightness))
                     {
-                        using (var overlaySource2 = new Bitmap(captureds[2].Path))
-                        using (var overlayBitmap2 = AdjustBrightness(overlaySource2,
+                        using (var thirdSource = new Bitmap(captureds[2].Path))
+                        using (var thirdImage = AdjustBrightness(thirdSource,
                             (int)MainViewModel.Instance.Brightness))
                         {
                             // Slots are 540 px squares at y = 30, 580 and 1130 with 10 px gaps.
-                            photoBitmapsToOverlay.Add((new Bitmap(baseBitmap), new Point(30, 30), new Size(540, 540)));
-                            photoBitmapsToOverlay.Add((new Bitmap(overlayBitmap), new Point(30, 580), new Size(540, 540)));
-                            photoBitmapsToOverlay.Add((new Bitmap(overlayBitmap2), new Point(30, 1130), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(firstImage), new Point(30, 30), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(secondImage), new Point(30, 580), new Size(540, 540)));
+                            photoBitmapsToOverlay.Add((new Bitmap(thirdImage), new Point(30, 1130), new Size(540, 540)));
                         }
                     }
                 }

@@ -18,7 +18,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var isRepeat = false;
                 // The shot number and ".jpg" are appended directly to this prefix, giving names
                 // such as captured_2.jpg beside the executing assembly.
                 var path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
@@ -30,18 +29,17 @@ namespace SelfUI.Handlers
                 // Padding numbers continue after the selected count, so one selected shot is
                 // padded with captured_2.jpg and captured_3.jpg, and none selected uses captured_1
                 // to captured_3. Past three selections, only the first three are drawn.
-                var x1 = captureds.Count + 1;
+                var nextNumber = captureds.Count + 1;
                 while (captureds.Count < 3)
                 {
-                    var newPath = $"{path}{x1}.jpg";
+                    var newPath = $"{path}{nextNumber}.jpg";
                     captureds.Add(new CapturedModel
                     {
                         IsSelected = true,
                         IsPreview = true,
                         Path = newPath
                     });
-                    x1++;
-                    isRepeat = true;
+                    nextNumber++;
                 }
 
                 // The padded entries are created with IsSelected set, so this filter keeps them
@@ -95,15 +93,15 @@ namespace SelfUI.Handlers
                 privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts", "Ubuntu-Regular.ttf"));
                 // Size 28 is in points, the default unit for this Font constructor.
-                using var fontFamily = new Font(privateFonts.Families[0], 28);
+                using var captionFont = new Font(privateFonts.Families[0], 28);
 
-                var placeHolder = new List<(string, PointF, Font, Brush)>();
+                var captions = new List<(string, PointF, Font, Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
                 if (!request.IsPreview)
                 {
-                    placeHolder = new List<(string, PointF, Font, Brush)>
+                    captions = new List<(string, PointF, Font, Brush)>
                     {
-                        (request.Text, new PointF(300, 1730), fontFamily,
+                        (request.Text, new PointF(300, 1730), captionFont,
                             string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
                     };
                 }
@@ -122,7 +120,7 @@ namespace SelfUI.Handlers
                     if (i == 2) resultsStickers.Add((new Bitmap(stickers[i].Sticker), new Point(15, 1465), new Size(190, 190)));
                 }
 
-                var print = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
+                var theme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
 
                 // Prepare final image
                 using (var result = new Bitmap(1200, 1800))
@@ -131,11 +129,11 @@ namespace SelfUI.Handlers
                     {
                         // With no theme or an empty Print path, the canvas stays at the new
                         // bitmap's default fully transparent pixels.
-                        if (!string.IsNullOrEmpty(print?.Print)){
-                            using (var original1 = new Bitmap(print.Print)){
+                        if (!string.IsNullOrEmpty(theme?.Print)){
+                            using (var printImage = new Bitmap(theme.Print)){
                                 // The theme is stretched to the full 1200×1800 whatever its own
                                 // aspect ratio.
-                                g.DrawImage(original1, 0, 0, 1200, 1800);
+                                g.DrawImage(printImage, 0, 0, 1200, 1800);
                             }
                         }
 
@@ -195,7 +193,7 @@ namespace SelfUI.Handlers
                         }
 
                         // Draw texts
-                        foreach (var (text, point, font, brush) in placeHolder)
+                        foreach (var (text, point, font, brush) in captions)
                         {
                             var textSize = g.MeasureString(text, font);
                             // The caption is centred on its anchor, not drawn from it. A 200×40
@@ -255,7 +253,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var isRepeat = false;
                 var path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Images", "General", "captured_");
 
@@ -264,18 +261,17 @@ namespace SelfUI.Handlers
                 captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
                 // As in LikeUs, padding numbers continue after the selected count, and only the
                 // first three entries are drawn.
-                var x1 = captureds.Count + 1;
+                var nextNumber = captureds.Count + 1;
                 while (captureds.Count < 3)
                 {
-                    var newPath = $"{path}{x1}.jpg";
+                    var newPath = $"{path}{nextNumber}.jpg";
                     captureds.Add(new CapturedModel
                     {
                         IsSelected = true,
                         IsPreview = true,
                         Path = newPath
                     });
-                    x1++;
-                    isRepeat = true;
+                    nextNumber++;
                 }
 
                 captureds = captureds.Where(c => c.IsSelected).ToList();
@@ -319,15 +315,15 @@ namespace SelfUI.Handlers
                 // Load custom font from file
                 privateFonts.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                     "Resources", "Fonts", "Ubuntu-Regular.ttf"));
-                using var fontFamily = new Font(privateFonts.Families[0], 28);
+                using var captionFont = new Font(privateFonts.Families[0], 28);
 
-                var placeHolder = new List<(string, PointF, Font, Brush)>();
+                var captions = new List<(string, PointF, Font, Brush)>();
                 var pallete = request.SelectedMenu.Pallets.FirstOrDefault(f => f.IsSelected);
                 if (!request.IsPreview)
                 {
-                    placeHolder = new List<(string, PointF, Font, Brush)>
+                    captions = new List<(string, PointF, Font, Brush)>
                     {
-                        (request.Text, new PointF(300, 1730), fontFamily,
+                        (request.Text, new PointF(300, 1730), captionFont,
                             string.IsNullOrEmpty(pallete?.Foreground) ? Brushes.Black : new SolidBrush(ColorTranslator.FromHtml(pallete.Foreground)))
                     };
                 }
@@ -345,16 +341,16 @@ namespace SelfUI.Handlers
                     if (i == 2) resultsStickers.Add((new Bitmap(stickers[i].Sticker), new Point(15, 1465), new Size(190, 190)));
                 }
 
-                var print = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
+                var theme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
 
                 // Prepare final image
                 using (var result = new Bitmap(1200, 1800))
                 {
                     using (var g = Graphics.FromImage(result))
                     {
-                        if (!string.IsNullOrEmpty(print?.Print)){
-                            using (var original1 = new Bitmap(print.Print)){
-                                g.DrawImage(original1, 0, 0, 1200, 1800);
+                        if (!string.IsNullOrEmpty(theme?.Print)){
+                            using (var printImage = new Bitmap(theme.Print)){
+                                g.DrawImage(printImage, 0, 0, 1200, 1800);
                             }
                         }
 
@@ -410,7 +406,7 @@ namespace SelfUI.Handlers
                         }
 
                         // Draw texts
-                        foreach (var (text, point, font, brush) in placeHolder)
+                        foreach (var (text, point, font, brush) in captions)
                         {
                             var textSize = g.MeasureString(text, font);
                             // The caption is centred on (300, 1730), the horizontal middle of the

@@ -20,8 +20,7 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var usedPlaceholders = false;
-                var p = $"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}{Path.Combine($"\\Resources", "Images", "General", "captured_")}";
+                var capturedPath = $"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}{Path.Combine($"\\Resources", "Images", "General", "captured_")}";
 
                 var captureds = new List<CapturedModel>();
                 captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
@@ -33,10 +32,9 @@ namespace SelfUI.Handlers
                 var i = captureds.Count + 1;
                 while (captureds.Count < 3)
                 {
-                    var path = $"{p}{i}.jpg";
+                    var path = $"{capturedPath}{i}.jpg";
                     captureds.Add(new CapturedModel() { IsSelected = true, IsPreview = true, Path = path });
                     i++;
-                    usedPlaceholders = true;
                 }
 
 
@@ -116,19 +114,19 @@ namespace SelfUI.Handlers
                     canvas.Clear(SKColors.Transparent);
                     canvas.DrawPicture(svg.Picture, null);
 
-                    using (var memoryStreams = new MemoryStream())
+                    using (var pngStream = new MemoryStream())
                     {
                         using var image = surface.Snapshot();
                         using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
                         {
-                            data.SaveTo(memoryStreams);
+                            data.SaveTo(pngStream);
                         }
-                        memoryStreams.Position = 0;
+                        pngStream.Position = 0;
 
-                        var images = new List<(Bitmap imagem, Point localizacao, System.Drawing.Size size)>();
+                        var logos = new List<(Bitmap imagem, Point localizacao, System.Drawing.Size size)>();
                         if (!request.IsPreview)
                         {
-                            images = new List<(Bitmap imagem, Point localizacao, System.Drawing.Size size)>
+                            logos = new List<(Bitmap imagem, Point localizacao, System.Drawing.Size size)>
                         {
                             (new Bitmap(MainViewModel.Instance.Logo), new Point(40, 1670), new System.Drawing.Size(90, 90)),
                             (new Bitmap(MainViewModel.Instance.Logo), new Point(640, 1670), new System.Drawing.Size(90, 90)),
@@ -220,9 +218,9 @@ namespace SelfUI.Handlers
 
                                 // GDI+ needs the source stream open for the bitmap's whole life,
                                 // so the inner bitmap is disposed before the stream it reads.
-                                if (memoryStreams != null && memoryStreams.Length > 0)
+                                if (pngStream != null && pngStream.Length > 0)
                                 {
-                                    using (var svgImage = new Bitmap(memoryStreams))
+                                    using (var svgImage = new Bitmap(pngStream))
                                     {
                                         // The SVG render is drawn at its own pixel size, not
                                         // stretched, so it fills the card only if the template is
@@ -232,7 +230,7 @@ namespace SelfUI.Handlers
                                 }
 
 
-                                foreach (var (imagem, localizacao, size) in images)
+                                foreach (var (imagem, localizacao, size) in logos)
                                 {
                                     // Each element is drawn from a copy and the source bitmap is
                                     // then disposed, so none of these lists holds live bitmaps
@@ -263,7 +261,6 @@ namespace SelfUI.Handlers
                                 {
                                     var textSize = graphics.MeasureString(texto, fonteTexto);
 
-                                    var center = new System.Drawing.PointF(localizacao.X - textSize.Height / 2, localizacao.Y + textSize.Width / 2);
                                     // The text is centred on its point by moving the origin there
                                     // and drawing from minus half its size. For example, 200x40
                                     // text at (304,1725) gets its top-left corner at (204,1705).
@@ -277,7 +274,7 @@ namespace SelfUI.Handlers
                                 }
                             }
 
-                            images.Clear();
+                            logos.Clear();
                             qrCodes.Clear();
                             stickers.Clear();
                             captureds.Clear();

@@ -43,31 +43,31 @@ namespace SelfUI.Handlers
                     "captured_"
                 );
 
-                List<Models.CapturedModel> capturedPath = [];
-                capturedPath.AddRange(request.Captureds.Where(x => x.IsSelected));
+                List<Models.CapturedModel> captureds = [];
+                captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
 
                 // Fallback file numbers continue after the selected count. With one selected shot,
                 // captured_2.jpg and captured_3.jpg are added. With three or more selected,
                 // nothing is added.
-                var k = capturedPath.Count + 1;
-                while (capturedPath.Count < 3)
+                var k = captureds.Count + 1;
+                while (captureds.Count < 3)
                 {
                     var path = $"{capturedFileName}{k}.jpg";
-                    capturedPath.Add(new Models.CapturedModel { IsSelected = true, IsPreview = request.IsPreview, Path = path, });
+                    captureds.Add(new Models.CapturedModel { IsSelected = true, IsPreview = request.IsPreview, Path = path, });
                     k++;
                 }
 
                 // Fallback entries are created with IsSelected = true, so they survive this
                 // filter. Only indices 0 to 2 are read below, so any selection beyond three is
                 // ignored.
-                capturedPath = capturedPath.Where(c => c.IsSelected).ToList();
+                captureds = captureds.Where(c => c.IsSelected).ToList();
 
                 List<(Bitmap Bitmap, Point Position, System.Drawing.Size Size)> imageParameters = [];
                 // Brightness is truncated to an int before use. A missing or unreadable capture
                 // file throws here and ends in the failure response.
-                using (var firstBitmap = AdjustBrightness(new Bitmap(capturedPath[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var secondBitmap = AdjustBrightness(new Bitmap(capturedPath[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var thirdBitmap = AdjustBrightness(new Bitmap(capturedPath[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var firstBitmap = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
+                using (var secondBitmap = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
+                using (var thirdBitmap = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
                 {
                     // Copies are taken so the slot bitmaps outlive the using block. Each copy is
                     // disposed in the drawing loop once drawn. The three 540 px slots sit at y 30,
@@ -229,7 +229,7 @@ namespace SelfUI.Handlers
                 logoParameters.Clear();
                 qrCodeParameters.Clear();
                 stickerParameters.Clear();
-                capturedPath.Clear();
+                captureds.Clear();
 
                 return new ImageProcessResponse
                 {
@@ -274,25 +274,25 @@ namespace SelfUI.Handlers
                     "captured_"
                 );
 
-                List<Models.CapturedModel> capturedPath = [];
-                capturedPath.AddRange(request.Captureds.Where(x => x.IsSelected));
+                List<Models.CapturedModel> captureds = [];
+                captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
 
                 // Fallback numbering continues after the selected count. One selected shot adds
                 // captured_2.jpg and captured_3.jpg.
-                int k = capturedPath.Count + 1;
-                while (capturedPath.Count < 3)
+                int k = captureds.Count + 1;
+                while (captureds.Count < 3)
                 {
                     var path = $"{capturedFileName}{k}.jpg";
-                    capturedPath.Add(new Models.CapturedModel { IsSelected = true, IsPreview = request.IsPreview, Path = path, });
+                    captureds.Add(new Models.CapturedModel { IsSelected = true, IsPreview = request.IsPreview, Path = path, });
                     k++;
                 }
 
-                capturedPath = capturedPath.Where(c => c.IsSelected).ToList();
+                captureds = captureds.Where(c => c.IsSelected).ToList();
 
                 List<(Bitmap Bitmap, Point Position, System.Drawing.Size Size)> imageParameters = [];
-                using (var firstBitmap = AdjustBrightness(new Bitmap(capturedPath[0].Path), (int)MainViewModel.Instance.Brightness))
-                using (var secondBitmap = AdjustBrightness(new Bitmap(capturedPath[1].Path), (int)MainViewModel.Instance.Brightness))
-                using (var thirdBitmap = AdjustBrightness(new Bitmap(capturedPath[2].Path), (int)MainViewModel.Instance.Brightness))
+                using (var firstBitmap = AdjustBrightness(new Bitmap(captureds[0].Path), (int)MainViewModel.Instance.Brightness))
+                using (var secondBitmap = AdjustBrightness(new Bitmap(captureds[1].Path), (int)MainViewModel.Instance.Brightness))
+                using (var thirdBitmap = AdjustBrightness(new Bitmap(captureds[2].Path), (int)MainViewModel.Instance.Brightness))
                 {
                     // The copies outlive the using block and are disposed after drawing. The slots
                     // are at y 30, 580 and 1130 with 10 px gaps.
@@ -431,7 +431,7 @@ namespace SelfUI.Handlers
                 logoParameters.Clear();
                 qrCodeParameters.Clear();
                 stickerParameters.Clear();
-                capturedPath.Clear();
+                captureds.Clear();
 
                 return new ImageProcessResponse
                 {

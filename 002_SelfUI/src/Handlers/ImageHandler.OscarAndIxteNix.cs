@@ -24,8 +24,7 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool isNew = false;
-                string _p = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
+                string capturedPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
 
                 List<CapturedModel> captureds = new List<CapturedModel>();
                 captureds.AddRange(request.Captureds.Where(x => x.IsSelected).ToList());
@@ -33,12 +32,12 @@ namespace SelfUI.Handlers
                 // Stock images are numbered after the selected shots, so slot n gets
                 // captured_n.jpg. For example, one selected shot is followed by captured_2.jpg and
                 // captured_3.jpg.
-                int _newCode = captureds.Count + 1;
+                int nextNumber = captureds.Count + 1;
                 // Only the first three entries are used below, so any extra selected shots are
                 // ignored.
                 while (captureds.Count < 3)
                 {
-                    string path = $"{_p}{_newCode}.jpg";
+                    string path = $"{capturedPath}{nextNumber}.jpg";
                     captureds.Add(new CapturedModel()
                     {
                         IsSelected = true,
@@ -46,8 +45,7 @@ namespace SelfUI.Handlers
                         Path = path,
                     });
 
-                    _newCode++;
-                    isNew = true;
+                    nextNumber++;
                 }
 
                 // Stock entries are created with IsSelected = true, so this filter keeps them.
@@ -113,15 +111,15 @@ namespace SelfUI.Handlers
                 // Only the first three selected stickers get a place. Each one overlaps a lower
                 // corner of its photo, alternating sides: left on photo 1 (y 365..555 inside
                 // 30..570), right on photo 2, left on photo 3.
-                var staks = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
-                for (int i = 0; i < staks.Count; i++)
+                var selectedStickers = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
+                for (int i = 0; i < selectedStickers.Count; i++)
                 {
                     if (i == 0)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(15, 365), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(15, 365), new Size(190, 190)));
                     if (i == 1)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(395, 915), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(395, 915), new Size(190, 190)));
                     if (i == 2)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(15, 1465), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(15, 1465), new Size(190, 190)));
                 }
 
                 // Bakcground
@@ -236,18 +234,17 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool isNew = false;
-                string _p = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
+                string capturedPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
 
                 List<CapturedModel> captureds = new List<CapturedModel>();
                 captureds.AddRange(request.Captureds.Where(x => x.IsSelected).ToList());
 
                 // Stock images are numbered after the selected shots, so slot n gets
                 // captured_n.jpg.
-                int _newCode = captureds.Count + 1;
+                int nextNumber = captureds.Count + 1;
                 while (captureds.Count < 3)
                 {
-                    string path = $"{_p}{_newCode}.jpg";
+                    string path = $"{capturedPath}{nextNumber}.jpg";
                     captureds.Add(new CapturedModel()
                     {
                         IsSelected = true,
@@ -255,8 +252,7 @@ namespace SelfUI.Handlers
                         Path = path,
                     });
 
-                    _newCode++;
-                    isNew = true;
+                    nextNumber++;
                 }
 
                 captureds = captureds.Where(c => c.IsSelected).ToList();
@@ -309,15 +305,15 @@ namespace SelfUI.Handlers
                 List<(Bitmap, Point, Size)> _Stickler = new List<(Bitmap, Point, Size)>();
                 // Only the first three selected stickers get a place, each overlapping a lower
                 // corner of its photo.
-                var staks = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
-                for (int i = 0; i < staks.Count; i++)
+                var selectedStickers = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
+                for (int i = 0; i < selectedStickers.Count; i++)
                 {
                     if (i == 0)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(15, 365), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(15, 365), new Size(190, 190)));
                     if (i == 1)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(395, 915), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(395, 915), new Size(190, 190)));
                     if (i == 2)
-                        _Stickler.Add((new Bitmap(staks[i].Sticker), new Point(15, 1465), new Size(190, 190)));
+                        _Stickler.Add((new Bitmap(selectedStickers[i].Sticker), new Point(15, 1465), new Size(190, 190)));
                 }
 
                 // Bakcground

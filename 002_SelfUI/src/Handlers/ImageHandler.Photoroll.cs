@@ -20,7 +20,6 @@ public static partial class ImageHandler
     {
         try
         {
-            bool IsLive = false;
             string captured_path = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
             var caps = new List<CapturedModel>();
             caps.AddRange(request.Captureds.Where(x => x.IsSelected));
@@ -38,7 +37,6 @@ public static partial class ImageHandler
                 };
                 caps.Add(model);
                 id++;
-                IsLive = true;
             }
             // Placeholders are marked selected, so this keeps them. Selected shots come first, and
             // if more than six are selected only the first six are drawn.
@@ -153,9 +151,9 @@ public static partial class ImageHandler
                     // Each photo is scaled to the 540 width and then cut to the 540-pixel square
                     // before it is drawn.
                     Bitmap resized = ScaleByWidth(item.imge, item.size.Width);
-                    using Bitmap finalimage = CropCenter(resized, item.size.Width, item.size.Height);
-                    finalimage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
-                    g.DrawImage(finalimage, new Rectangle(item.point, item.size));
+                    using Bitmap croppedImage = CropCenter(resized, item.size.Width, item.size.Height);
+                    croppedImage.RotateFlip(RotateFlipType.RotateNoneFlipNone);
+                    g.DrawImage(croppedImage, new Rectangle(item.point, item.size));
                     using Pen borderPen = new Pen(Color.Black, 2);
                     g.DrawRectangle(borderPen, new Rectangle(item.point, item.size));
                     item.imge.Dispose();
@@ -163,22 +161,22 @@ public static partial class ImageHandler
 
                 foreach (var item in logos)
                 {
-                    using Bitmap resized = new Bitmap(item.logo);
-                    g.DrawImage(resized, new Rectangle(item.point, item.size));
+                    using Bitmap logoBitmap = new Bitmap(item.logo);
+                    g.DrawImage(logoBitmap, new Rectangle(item.point, item.size));
                     item.logo.Dispose();
                 }
 
                 foreach (var item in qrCodes)
                 {
-                    using Bitmap resized = new Bitmap(item.QRImage);
-                    g.DrawImage(resized, new Rectangle(item.point, item.size));
+                    using Bitmap qrCodeBitmap = new Bitmap(item.QRImage);
+                    g.DrawImage(qrCodeBitmap, new Rectangle(item.point, item.size));
                     item.QRImage.Dispose();
                 }
 
                 foreach (var item in stickers)
                 {
-                    using Bitmap resized = new Bitmap(item.sticker);
-                    g.DrawImage(resized, new Rectangle(item.point, item.size));
+                    using Bitmap stickerBitmap = new Bitmap(item.sticker);
+                    g.DrawImage(stickerBitmap, new Rectangle(item.point, item.size));
                     item.sticker.Dispose();
                 }
 

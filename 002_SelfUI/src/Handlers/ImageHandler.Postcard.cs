@@ -22,8 +22,7 @@ namespace SelfUI.Handlers
             {
                 #region Prepare new Captured images
 
-                bool hasNewItem = false;
-                string capturedPath = $"{Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_")}";
+                string capturedPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
                 List<CapturedModel> captureds = [];
                 captureds.AddRange(from x in request.Captureds
                                    where x.IsSelected
@@ -43,7 +42,6 @@ namespace SelfUI.Handlers
                         Path = path
                     });
                     no++;
-                    hasNewItem = true;
                 }
 
                 // Every entry is selected at this point, so at least four remain for the indexes
@@ -312,7 +310,6 @@ namespace SelfUI.Handlers
                     foreach (var (text, point, font, brush) in Text)
                     {
                         SizeF textSize = graphics.MeasureString(text, font);
-                        var pt = new PointF((point.X - textSize.Height / 2), (point.Y + textSize.Width / 2));
                         // The point is the centre of the text block. Moving the origin there and
                         // drawing at minus half the measured size centres multi-line text on it.
                         graphics.TranslateTransform(point.X, point.Y);
@@ -350,14 +347,13 @@ namespace SelfUI.Handlers
             {
                 // Any exception ends here, so callers get a failed response with a null image and
                 // QR instead of an exception.
-                ImageProcessResponse response = new()
+                return new ImageProcessResponse
                 {
                     Success = false,
                     Image = null,
                     Message = "An error occurred: " + ex.Message,
                     QR = null
                 };
-                return response;
             }
         }
     }

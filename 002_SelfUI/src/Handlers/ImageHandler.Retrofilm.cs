@@ -19,7 +19,6 @@ namespace SelfUI.Handlers
         {
             try
             {
-                bool isAdd = false;
                 string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
                 List<CapturedModel> captureds = new List<CapturedModel>();
                 captureds.AddRange(request.Captureds.Where(x => x.IsSelected));
@@ -31,53 +30,52 @@ namespace SelfUI.Handlers
                 // and only the first six are placed.
                 while (captureds.Count < 6)
                 {
-                    string _Path = $"{path}{i}.jpg";
-                    captureds.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = _Path });
+                    string placeholderPath = $"{path}{i}.jpg";
+                    captureds.Add(new CapturedModel { IsSelected = true, IsPreview = true, Path = placeholderPath });
                     i++;
-                    isAdd = true;
                 }
                 // Every entry is selected at this point, so the filter keeps all six.
                 captureds = captureds.Where(c => c.IsSelected).ToList();
-                var inputFileNames = new List<(Bitmap Image, Point Location, Size Size)>();
+                var photos = new List<(Bitmap Image, Point Location, Size Size)>();
                 // The file-backed bitmap is disposed once it has been copied or greyed. The layout
                 // keeps only in-memory copies, so GDI+ does not keep the file open.
                 using (var bmpTemp = new Bitmap(captureds[0].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
                     // Slots form two matching columns 600 px apart (x 95 and 695), with rows at y
                     // 105, 665 and 1225, each 470 px square. The 1200x1800 sheet therefore holds
                     // two identical strips.
-                    inputFileNames.Add((a, new Point(95, 105), new Size(470, 470)));
+                    photos.Add((photo, new Point(95, 105), new Size(470, 470)));
                 }
 
                 using (var bmpTemp = new Bitmap(captureds[1].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
-                    inputFileNames.Add((a, new Point(95, 665), new Size(470, 470)));
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    photos.Add((photo, new Point(95, 665), new Size(470, 470)));
                 }
 
                 using (var bmpTemp = new Bitmap(captureds[2].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
-                    inputFileNames.Add((a, new Point(95, 1225), new Size(470, 470)));
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    photos.Add((photo, new Point(95, 1225), new Size(470, 470)));
                 }
 
                 using (var bmpTemp = new Bitmap(captureds[3].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
-                    inputFileNames.Add((a, new Point(695, 105), new Size(470, 470)));
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    photos.Add((photo, new Point(695, 105), new Size(470, 470)));
                 }
 
                 using (var bmpTemp = new Bitmap(captureds[4].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
-                    inputFileNames.Add((a, new Point(695, 665), new Size(470, 470)));
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    photos.Add((photo, new Point(695, 665), new Size(470, 470)));
                 }
 
                 using (var bmpTemp = new Bitmap(captureds[5].Path))
                 {
-                    var a = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
-                    inputFileNames.Add((a, new Point(695, 1225), new Size(470, 470)));
+                    var photo = request.IsPreview ? new Bitmap(bmpTemp) : MakeGrayScale(bmpTemp);
+                    photos.Add((photo, new Point(695, 1225), new Size(470, 470)));
                 }
 
                 var logo = new List<(Bitmap Image, Point Location, Size Size)>();
@@ -120,34 +118,34 @@ namespace SelfUI.Handlers
 
 
                 var stickers = new List<(Bitmap Image, Point Location, Size Size)>();
-                var sticker = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
+                var selectedStickers = request.SelectedMenu.Stickers.Where(f => f.IsSelected).ToList();
                 // Only the first three selected stickers are placed, each twice, once per strip.
                 // Any further stickers are ignored.
-                for (int r = 0; r < sticker.Count; r++)
+                for (int r = 0; r < selectedStickers.Count; r++)
                 {
                     if (r == 0)
                     {
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(395, 55), new Size(190, 190)));
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(995, 55), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(395, 55), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(995, 55), new Size(190, 190)));
                     }
 
                     if (r == 1)
                     {
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(395, 610), new Size(190, 190)));
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(995, 610), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(395, 610), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(995, 610), new Size(190, 190)));
                     }
 
                     if (r == 2)
                     {
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(395, 1200), new Size(190, 190)));
-                        stickers.Add((new Bitmap(sticker[r].Sticker), new Point(995, 1200), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(395, 1200), new Size(190, 190)));
+                        stickers.Add((new Bitmap(selectedStickers[r].Sticker), new Point(995, 1200), new Size(190, 190)));
                     }
                 }
 
                 // This takes the first theme that has a layer, whether or not it is selected, so
                 // it may be a different theme from the selected one picked next.
                 var theme = request.SelectedMenu.Themes.FirstOrDefault(f => !string.IsNullOrEmpty(f.Layer));
-                var styleGenerated = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
+                var selectedTheme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
                 // Layers are drawn in this order: background colour, selected style print, theme
                 // layer, photos, logos, QR codes, stickers, text. Later layers cover earlier ones,
                 // so stickers that overlap the photo slots must be drawn after the photos.
@@ -163,9 +161,9 @@ namespace SelfUI.Handlers
                             graphics.Clear(backgroundColor);
                         }
 
-                        if (!string.IsNullOrEmpty(styleGenerated?.Print))
+                        if (!string.IsNullOrEmpty(selectedTheme?.Print))
                         {
-                            using (var foregroundImage = new Bitmap(styleGenerated?.Print))
+                            using (var foregroundImage = new Bitmap(selectedTheme?.Print))
                             {
                                 graphics.DrawImage(foregroundImage, 0, 0, 1200, 1800);
                             }
@@ -179,7 +177,7 @@ namespace SelfUI.Handlers
                                 graphics.DrawImage(foregroundImage, 0, 0, 1200, 1800);
                             }
                         }
-                        foreach (var (image, location, size) in inputFileNames)
+                        foreach (var (image, location, size) in photos)
                         {
                             var scaledImage = ScaleByWidth(image, size.Width);
                             using (var cropped = CropCenter(scaledImage, size.Width, size.Height))
@@ -198,31 +196,31 @@ namespace SelfUI.Handlers
 
                         foreach (var (image, location, size) in logo)
                         {
-                            using (var scaledImage = new Bitmap(image))
+                            using (var logoBitmap = new Bitmap(image))
                             {
                                 // Logos and stickers are turned 270 degrees so they read along the
                                 // strip, matching the rotated caption.
-                                scaledImage.RotateFlip(RotateFlipType.Rotate270FlipNone);
-                                graphics.DrawImage(scaledImage, new Rectangle(location, size));
+                                logoBitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                                graphics.DrawImage(logoBitmap, new Rectangle(location, size));
                             }
                             image.Dispose();
                         }
 
                         foreach (var (image, location, size) in qr)
                         {
-                            using (var scaledImage = new Bitmap(image))
+                            using (var qrCodeBitmap = new Bitmap(image))
                             {
-                                graphics.DrawImage(scaledImage, new Rectangle(location, size));
+                                graphics.DrawImage(qrCodeBitmap, new Rectangle(location, size));
                             }
                             image.Dispose();
                         }
 
                         foreach (var (image, location, size) in stickers)
                         {
-                            using (var scaledImage = new Bitmap(image))
+                            using (var stickerBitmap = new Bitmap(image))
                             {
-                                scaledImage.RotateFlip(RotateFlipType.Rotate270FlipNone);
-                                graphics.DrawImage(scaledImage, new Rectangle(location, size));
+                                stickerBitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                                graphics.DrawImage(stickerBitmap, new Rectangle(location, size));
                             }
                             image.Dispose();
                         }
@@ -230,7 +228,6 @@ namespace SelfUI.Handlers
                         foreach (var (Text, Location, Font, Brush) in texts)
                         {
                             SizeF size = graphics.MeasureString(Text, Font);
-                            PointF translatedLocation = new PointF(Location.X - (size.Height / 2), Location.Y + (size.Width / 2));
 
                             // The origin is moved to the anchor before rotating, so the text
                             // pivots about that point. Drawing at minus half the measured size
@@ -245,7 +242,7 @@ namespace SelfUI.Handlers
                         }
                     }
 
-                    inputFileNames.Clear();
+                    photos.Clear();
                     logo.Clear();
                     qr.Clear();
                     stickers.Clear();

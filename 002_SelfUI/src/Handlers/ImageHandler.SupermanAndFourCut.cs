@@ -24,38 +24,35 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var isEdited = false;
                 var dummy = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
-                var cc = new List<CapturedModel>();
-                cc.AddRange(request.Captureds.Where(x => x.IsSelected == true));
+                var captureds = new List<CapturedModel>();
+                captureds.AddRange(request.Captureds.Where(x => x.IsSelected == true));
                 // Placeholder numbering continues after the real shots. With one selected shot,
                 // the placeholders are captured_2.jpg and captured_3.jpg; with none, captured_1 to
                 // captured_3.
-                var inc = cc.Count + 1;
+                var nextNumber = captureds.Count + 1;
 
-                while (cc.Count < 3)
+                while (captureds.Count < 3)
                 {
-                    var dummyPath = $"{dummy}{inc}.jpg";
-                    cc.Add(new CapturedModel
+                    var dummyPath = $"{dummy}{nextNumber}.jpg";
+                    captureds.Add(new CapturedModel
                     {
                         IsSelected = true,
                         IsPreview = true,
                         Path = dummyPath
                     });
-                    inc++;
-
-                    isEdited = true;
+                    nextNumber++;
                 }
 
                 // Every placeholder is marked selected, so this keeps all of them and the list
                 // still has at least three entries.
-                cc = cc.Where(c => c.IsSelected == true).ToList();
+                captureds = captureds.Where(c => c.IsSelected == true).ToList();
                 var pictures = new List<(Bitmap, Point, Size)>();
-                using (var source1 = new Bitmap(cc[0].Path))
+                using (var source1 = new Bitmap(captureds[0].Path))
                 using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
-                using (var source2 = new Bitmap(cc[1].Path))
+                using (var source2 = new Bitmap(captureds[1].Path))
                 using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
-                using (var source3 = new Bitmap(cc[2].Path))
+                using (var source3 = new Bitmap(captureds[2].Path))
                 using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
                 {
                     // Copies are taken because the brightness-adjusted sources are disposed when
@@ -66,10 +63,10 @@ namespace SelfUI.Handlers
                     pictures.Add((new Bitmap(image2), new Point(30, 580), new Size(540, 540)));
                     pictures.Add((new Bitmap(image3), new Point(30, 1130), new Size(540, 540)));
                 }
-                var extra = new List<(Bitmap, Point, Size)>();
+                var logos = new List<(Bitmap, Point, Size)>();
                 if (!request.IsPreview)
                 {
-                    extra = new List<(Bitmap, Point, Size)>
+                    logos = new List<(Bitmap, Point, Size)>
                     {
                         (new Bitmap(MainViewModel.Instance.Logo),new Point(30, 1690), new Size(90, 90))
                     };
@@ -80,7 +77,7 @@ namespace SelfUI.Handlers
                     qr = new List<(Bitmap, Point, Size)>
                     {
                         (GenerateQRCode(request.OutputPath, 110, 110),new Point(460, 1680), new Size(110, 110))
-                    }; ;
+                    };
                 }
                 using var pfc = new PrivateFontCollection();
                 pfc.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
@@ -134,10 +131,10 @@ namespace SelfUI.Handlers
                             picture.Item1.Dispose();
                         }
 
-                        foreach (var item in extra)
+                        foreach (var item in logos)
                         {
-                            using (var extraItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(extraItem!, new Rectangle(item.Item2, item.Item3));
+                            using (var logoItem = new Bitmap(item.Item1))
+                                graphics.DrawImage(logoItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
@@ -145,15 +142,15 @@ namespace SelfUI.Handlers
                         foreach (var item in qr)
                         {
                             using (var qrItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(qrItem!, new Rectangle(item.Item2, item.Item3));
+                                graphics.DrawImage(qrItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
 
                         foreach (var item in stickers)
                         {
-                            using (var qrItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(qrItem!, new Rectangle(item.Item2, item.Item3));
+                            using (var stickerItem = new Bitmap(item.Item1))
+                                graphics.DrawImage(stickerItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
@@ -171,31 +168,28 @@ namespace SelfUI.Handlers
                     }
 
                     pictures.Clear();
-                    extra.Clear();
+                    logos.Clear();
                     qr.Clear();
                     stickers.Clear();
-                    cc.Clear();
+                    captureds.Clear();
 
-                    var response = new ImageProcessResponse
+                    return new ImageProcessResponse
                     {
                         Success = true,
                         Image = (Bitmap)bitmap.Clone(),
                         QR = request.IsPreview ? null : GenerateQRCode(request.OutputPath, 130, 130),
                         Message = "Image processed successfully",
                     };
-                    return response;
                 }
             }
             catch (Exception e)
             {
-                var response = new ImageProcessResponse
+                return new ImageProcessResponse
                 {
                     Success = false,
                     Image = null,
                     Message = $"An error occurred: {e.Message}",
                 };
-
-                return response;
             }
         }
 
@@ -210,39 +204,39 @@ namespace SelfUI.Handlers
         {
             try
             {
-                var isEdited = false;
+                var usedPlaceholders = false;
                 var dummy = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "captured_");
-                var cc = new List<CapturedModel>();
-                cc.AddRange(request.Captureds.Where(x => x.IsSelected == true));
+                var captureds = new List<CapturedModel>();
+                captureds.AddRange(request.Captureds.Where(x => x.IsSelected == true));
                 // Placeholders continue numbering after the real shots. For example, with two
                 // selected shots they are captured_3.jpg and captured_4.jpg.
-                var inc = cc.Count + 1;
+                var nextNumber = captureds.Count + 1;
 
-                while (cc.Count < 4)
+                while (captureds.Count < 4)
                 {
-                    var dummyPath = $"{dummy}{inc}.jpg";
-                    cc.Add(new CapturedModel
+                    var dummyPath = $"{dummy}{nextNumber}.jpg";
+                    captureds.Add(new CapturedModel
                     {
                         IsSelected = true,
                         IsPreview = true,
                         Path = dummyPath
                     });
-                    inc++;
+                    nextNumber++;
 
                     // Set when any placeholder is added. It then suppresses the borders on all
                     // four cells, not just the placeholder cells.
-                    isEdited = true;
+                    usedPlaceholders = true;
                 }
 
-                cc = cc.Where(c => c.IsSelected == true).ToList();
+                captureds = captureds.Where(c => c.IsSelected == true).ToList();
                 var pictures = new List<(Bitmap, Point, Size)>();
-                using (var source1 = new Bitmap(cc[0].Path))
+                using (var source1 = new Bitmap(captureds[0].Path))
                 using (var image1 = AdjustBrightness(source1, (int)MainViewModel.Instance.Brightness))
-                using (var source2 = new Bitmap(cc[1].Path))
+                using (var source2 = new Bitmap(captureds[1].Path))
                 using (var image2 = AdjustBrightness(source2, (int)MainViewModel.Instance.Brightness))
-                using (var source3 = new Bitmap(cc[2].Path))
+                using (var source3 = new Bitmap(captureds[2].Path))
                 using (var image3 = AdjustBrightness(source3, (int)MainViewModel.Instance.Brightness))
-                using (var source4 = new Bitmap(cc[3].Path))
+                using (var source4 = new Bitmap(captureds[3].Path))
                 using (var image4 = AdjustBrightness(source4, (int)MainViewModel.Instance.Brightness))
                 {
                     pictures.Add((new Bitmap(image1), new Point(30, 30), new Size(555, 800)));
@@ -252,10 +246,10 @@ namespace SelfUI.Handlers
                     // after drawing.
                     pictures.Add((new Bitmap(image4), new Point(615, 920), new Size(555, 800)));
                 }
-                var extra = new List<(Bitmap, Point, Size)>();
+                var logos = new List<(Bitmap, Point, Size)>();
                 if (!request.IsPreview)
                 {
-                    extra = new List<(Bitmap, Point, Size)>
+                    logos = new List<(Bitmap, Point, Size)>
                     {
                         (new Bitmap(MainViewModel.Instance.Logo),new Point(30, 1680), new Size(90, 90))
                     };
@@ -266,7 +260,7 @@ namespace SelfUI.Handlers
                     qr = new List<(Bitmap, Point, Size)>
                     {
                         (GenerateQRCode(request.OutputPath, 110, 110),new Point(480, 1675), new Size(110, 110))
-                    }; ;
+                    };
                 }
                 using var pfc = new PrivateFontCollection();
                 pfc.AddFontFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Fonts", "Ubuntu-Regular.ttf"));
@@ -322,7 +316,7 @@ namespace SelfUI.Handlers
                                 bmp.RotateFlip(RotateFlipType.RotateNoneFlipNone);
                                 graphics.DrawImage(bmp, new Rectangle(picture.Item2, picture.Item3));
                                 // Borders are drawn only when every cell holds a real shot.
-                                if (!isEdited)
+                                if (!usedPlaceholders)
                                 {
                                 using (var pen = new Pen(Color.Black, 2))
                                     graphics.DrawRectangle(pen, new Rectangle(picture.Item2, picture.Item3));
@@ -332,10 +326,10 @@ namespace SelfUI.Handlers
                             picture.Item1.Dispose();
                         }
 
-                        foreach (var item in extra)
+                        foreach (var item in logos)
                         {
-                            using (var extraItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(extraItem!, new Rectangle(item.Item2, item.Item3));
+                            using (var logoItem = new Bitmap(item.Item1))
+                                graphics.DrawImage(logoItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
@@ -343,15 +337,15 @@ namespace SelfUI.Handlers
                         foreach (var item in qr)
                         {
                             using (var qrItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(qrItem!, new Rectangle(item.Item2, item.Item3));
+                                graphics.DrawImage(qrItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
 
                         foreach (var item in stickers)
                         {
-                            using (var qrItem = new Bitmap(item.Item1))
-                                graphics.DrawImage(qrItem!, new Rectangle(item.Item2, item.Item3));
+                            using (var stickerItem = new Bitmap(item.Item1))
+                                graphics.DrawImage(stickerItem, new Rectangle(item.Item2, item.Item3));
 
                             item.Item1.Dispose();
                         }
@@ -366,32 +360,28 @@ namespace SelfUI.Handlers
                     }
 
                     pictures.Clear();
-                    extra.Clear();
+                    logos.Clear();
                     qr.Clear();
                     stickers.Clear();
-                    cc.Clear();
+                    captureds.Clear();
 
-                    var response = new ImageProcessResponse
+                    return new ImageProcessResponse
                     {
                         Success = true,
                         Image = (Bitmap)bitmap.Clone(),
                         QR = request.IsPreview ? null : GenerateQRCode(request.OutputPath, 130, 130),
                         Message = "Image processed successfully",
                     };
-
-                    return response;
                 }
             }
             catch (Exception e)
             {
-                var response = new ImageProcessResponse
+                return new ImageProcessResponse
                 {
                     Success = false,
                     Image = null,
                     Message = $"An error occurred: {e.Message}",
                 };
-
-                return response;
             }
         }
     }
