@@ -1352,8 +1352,7 @@ namespace SelfUI.ViewModel
 				// Only a confirmed cancel returns to the menu.
 				IsRemainTimeEnable = false;
 				BlurRadius = 10;
-				PAYMENT_TYPES type = PAYMENT_TYPES.CASH;
-				CancelPaymentPopup popup = new CancelPaymentPopup(type);
+				CancelPaymentPopup popup = new CancelPaymentPopup(PAYMENT_TYPES.CASH);
 				bool? result = popup.ShowDialog();
 				IsRemainTimeEnable = true;
 				BlurRadius = 0;
@@ -1400,8 +1399,7 @@ namespace SelfUI.ViewModel
 
 				IsRemainTimeEnable = false;
 				BlurRadius = 10;
-				PAYMENT_TYPES type = PAYMENT_TYPES.POS;
-				CancelPaymentPopup popup = new CancelPaymentPopup(type);
+				CancelPaymentPopup popup = new CancelPaymentPopup(PAYMENT_TYPES.POS);
 				bool? result = popup.ShowDialog();
 				IsRemainTimeEnable = true;
 				BlurRadius = 0;
@@ -1448,8 +1446,7 @@ namespace SelfUI.ViewModel
 
 				IsRemainTimeEnable = false;
 				BlurRadius = 10;
-				PAYMENT_TYPES type = PAYMENT_TYPES.QR;
-				CancelPaymentPopup popup = new CancelPaymentPopup(type);
+				CancelPaymentPopup popup = new CancelPaymentPopup(PAYMENT_TYPES.QR);
 				bool? result = popup.ShowDialog();
 				IsRemainTimeEnable = true;
 				BlurRadius = 0;
@@ -1656,15 +1653,15 @@ namespace SelfUI.ViewModel
 				if (captured == null)
 					return;
 
-				Dictionary<MENU_TYPES, int> ths = GetThreasHolds();
+				Dictionary<MENU_TYPES, int> thresholds = GetThreasHolds();
 
 				// Menu types missing from the table may pick up to 9 photos, the whole burst.
-				if (!ths.TryGetValue(Menu.Type, out int maxCount))
+				if (!thresholds.TryGetValue(Menu.Type, out int maxCount))
 				{
 					maxCount = 9;
 				}
 
-				int selectedMenuLength = Captureds.Count(f => f.IsSelected);
+				int selectedCount = Captureds.Count(f => f.IsSelected);
 				// Deselecting is always allowed; selecting stops at the cap.
 				if (captured.IsSelected)
 				{
@@ -1672,16 +1669,16 @@ namespace SelfUI.ViewModel
 				}
 				else
 				{
-					if (selectedMenuLength >= maxCount)
+					if (selectedCount >= maxCount)
 						return;
 					else
 						captured.IsSelected = true;
 				}
 
-				selectedMenuLength = Captureds.Count(f => f.IsSelected);
+				selectedCount = Captureds.Count(f => f.IsSelected);
 				// Print is offered only when exactly the cap is selected, for example 2 of 9 for
 				// POLACARD.
-				PrintVisiable = selectedMenuLength == maxCount ? Visibility.Visible : Visibility.Hidden;
+				PrintVisiable = selectedCount == maxCount ? Visibility.Visible : Visibility.Hidden;
 				Task.Run(() => { GeneratePreview(); });
 			}
 			catch (Exception ex)
@@ -2032,10 +2029,10 @@ namespace SelfUI.ViewModel
 				// lookup, so a null argument or an unknown background leaves no palette selected.
 				foreach (PalleteModel f in Menu.Pallets)
 						f.IsSelected = false;
-				PalleteModel selectedMenu = Menu.Pallets.FirstOrDefault(f => f.Background == selectedPalette.Background);
-				if (selectedMenu != null)
+				PalleteModel palette = Menu.Pallets.FirstOrDefault(f => f.Background == selectedPalette.Background);
+				if (palette != null)
 				{
-					selectedMenu.IsSelected = true;
+					palette.IsSelected = true;
 					Task.Run(() => { GeneratePreview(); });
 				}
 			}
@@ -2055,8 +2052,8 @@ namespace SelfUI.ViewModel
 				// This finds the clicked theme only if it is already selected. For the menu types
 				// listed below, a second click leaves it selected, so those menus always keep one
 				// theme. Other types toggle it off and can end with no theme.
-				ThemeModel selectedMenu = Menu.Themes.FirstOrDefault(f => f.Preview == selectedTheme.Preview && f.IsSelected);
-				if (selectedMenu != null)
+				ThemeModel alreadySelected = Menu.Themes.FirstOrDefault(f => f.Preview == selectedTheme.Preview && f.IsSelected);
+				if (alreadySelected != null)
 				{
 					if (Menu.Type != MENU_TYPES.MAGAZINE &&
 						Menu.Type != MENU_TYPES.LEGO &&
@@ -2070,7 +2067,7 @@ namespace SelfUI.ViewModel
 						Menu.Type != MENU_TYPES.MAGIC_MOTHER &&
 						Menu.Type != MENU_TYPES.F1 &&
 						Menu.Type != MENU_TYPES.SUPERMAN)
-						selectedMenu.IsSelected = false;
+						alreadySelected.IsSelected = false;
 				}
 				else
 				{
@@ -2078,10 +2075,10 @@ namespace SelfUI.ViewModel
 					// matched by its Preview path, is selected.
 					foreach (ThemeModel f in Menu.Themes)
 						f.IsSelected = false;
-					ThemeModel selectedTheme2 = Menu.Themes.FirstOrDefault(f => f.Preview == selectedTheme.Preview);
-					if (selectedTheme2 != null)
+					ThemeModel theme = Menu.Themes.FirstOrDefault(f => f.Preview == selectedTheme.Preview);
+					if (theme != null)
 					{
-						selectedTheme2.IsSelected = true;
+						theme.IsSelected = true;
 						// MOMO live view overlays are indexed by the number of captures. A theme
 						// change therefore discards the shots taken with the previous theme and
 						// hides the print button.
@@ -2113,9 +2110,9 @@ namespace SelfUI.ViewModel
 				#endregion
 				// A click on a sticker that is already selected always deselects it. The cap below
 				// applies only to adding.
-				StickerModel selectedMenu = Menu.Stickers.FirstOrDefault(f => f.Sticker == selectedSticker.Sticker && f.IsSelected == true);
-				if (selectedMenu != null)
-					selectedMenu.IsSelected = false;
+				StickerModel alreadySelected = Menu.Stickers.FirstOrDefault(f => f.Sticker == selectedSticker.Sticker && f.IsSelected == true);
+				if (alreadySelected != null)
+					alreadySelected.IsSelected = false;
 				else
 				{
 					int count = Menu.Stickers.Count(s => s.IsSelected);
@@ -2149,9 +2146,9 @@ namespace SelfUI.ViewModel
 					{
 						return;
 					}
-					StickerModel selectedSticker2 = Menu.Stickers.FirstOrDefault(f => f.Sticker == selectedSticker.Sticker);
-					if (selectedSticker2 != null)
-						selectedSticker2.IsSelected = true;
+					StickerModel sticker = Menu.Stickers.FirstOrDefault(f => f.Sticker == selectedSticker.Sticker);
+					if (sticker != null)
+						sticker.IsSelected = true;
 				}
 				Task.Run(() => { GeneratePreview(); });
 			}
@@ -2493,12 +2490,12 @@ namespace SelfUI.ViewModel
 			try
 			{
 				string localFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-				string followerFolder = Path.Combine(localFolder, "SelfUI", "Captureds");
-				if (!Directory.Exists(followerFolder))
-					Directory.CreateDirectory(followerFolder);
+				string capturedsFolder = Path.Combine(localFolder, "SelfUI", "Captureds");
+				if (!Directory.Exists(capturedsFolder))
+					Directory.CreateDirectory(capturedsFolder);
 				// File names have one-second resolution, so two snapshots within the same second
 				// would share a name. The burst loop spaces shots about 3.1 s apart.
-				string fileName = Path.Combine(followerFolder, String.Format("photo_{0:yyyyMMddHHmmss}.jpg", DateTime.Now));
+				string fileName = Path.Combine(capturedsFolder, String.Format("photo_{0:yyyyMMddHHmmss}.jpg", DateTime.Now));
 				using (Bitmap image = new Bitmap(frame))
 				{
 					// The saved copy is mirrored to match the mirrored live view, then sharpened
@@ -2513,11 +2510,11 @@ namespace SelfUI.ViewModel
 					// wait on the network.
 					if (!IsCameraPreviewTaken)
 					{
-						string filePath = Path.Combine(followerFolder, $"{Device.DeviceName}.jpg");
-						using (Bitmap image2 = new Bitmap(frame))
+						string filePath = Path.Combine(capturedsFolder, $"{Device.DeviceName}.jpg");
+						using (Bitmap previewImage = new Bitmap(frame))
 						{
-							image2.RotateFlip(RotateFlipType.RotateNoneFlipX);
-							image2.Save(filePath, ImageFormat.Jpeg);
+							previewImage.RotateFlip(RotateFlipType.RotateNoneFlipX);
+							previewImage.Save(filePath, ImageFormat.Jpeg);
 						}
 						UploadCameraPreview(filePath);
 						IsCameraPreviewTaken = true;
@@ -2569,14 +2566,14 @@ namespace SelfUI.ViewModel
 			try
 			{
 				string localFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-				string followerFolder = Path.Combine(localFolder, "SelfUI", "Captureds");
-				if (!Directory.Exists(followerFolder))
-					Directory.CreateDirectory(followerFolder);
+				string capturedsFolder = Path.Combine(localFolder, "SelfUI", "Captureds");
+				if (!Directory.Exists(capturedsFolder))
+					Directory.CreateDirectory(capturedsFolder);
 				#region ACTIONS
 				// The file keeps the camera's own file name inside the Captureds folder.
 				// RotateImageIfNeeded is then given that saved path.
-				sender.DownloadFile(Info, followerFolder);
-				var fileName = Path.Combine(followerFolder, Info.FileName);
+				sender.DownloadFile(Info, capturedsFolder);
+				var fileName = Path.Combine(capturedsFolder, Info.FileName);
 				CanonCameraHandler.RotateImageIfNeeded(fileName);
 				System.Windows.Application.Current.Dispatcher.Invoke(() =>
 				{
@@ -2616,7 +2613,7 @@ namespace SelfUI.ViewModel
 		{
 			// The number of burst photos the customer picks for each menu type, out of the 9
 			// taken. A new dictionary is built on every call.
-			Dictionary<MENU_TYPES, int> ths = new Dictionary<MENU_TYPES, int>
+			return new Dictionary<MENU_TYPES, int>
 			{
 				{ MENU_TYPES.PHOTOROLL, 6 },
 				{ MENU_TYPES.CHILDREN, 4 },
@@ -2642,11 +2639,10 @@ namespace SelfUI.ViewModel
 				{ MENU_TYPES.CARIBOU_STYLE, 2},
 				{ MENU_TYPES.PHOTODATE, 3 }
 			};
-			return ths;
 		}
-		private void Instance_OnFpsUpdated(double obj)
+		private void Instance_OnFpsUpdated(double fps)
 		{
-			Fps = "FPS: " + obj;
+			Fps = "FPS: " + fps;
 		}
 		[LogAspect]
 		public void OpenLight()
@@ -2743,10 +2739,6 @@ namespace SelfUI.ViewModel
 		[LogAspect]
 		public void GeneratePreview()
 		{
-			string pallet_fore = Menu.Pallets.FirstOrDefault(f => f.IsSelected == true)?.Foreground ?? "";
-			string pallet_back = Menu.Pallets.FirstOrDefault(f => f.IsSelected == true)?.Background ?? "";
-			string theme_print = Menu.Themes.FirstOrDefault(f => f.IsSelected == true)?.Print ?? "";
-			string theme_preview = Menu.Themes.FirstOrDefault(f => f.IsSelected == true)?.Preview ?? "";
 			ImageProcessRequest request = new ImageProcessRequest
 			{
 				SelectedMenu = Menu,
@@ -2876,11 +2868,11 @@ namespace SelfUI.ViewModel
 							{
 								// Each successful passport build gets fresh GUID-named print
 								// paths, and the processed image is kept as the original print.
-								string paths = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelfUI", "Print");
-								if (!Directory.Exists(paths))
-									Directory.CreateDirectory(paths);
-								OrginalPrintImagePath = Path.Combine(paths, string.Format("{0}.jpg", Guid.NewGuid()));
-								ShiftedPrintImagePath = Path.Combine(paths, string.Format("{0}.jpg", Guid.NewGuid()));
+								string printFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelfUI", "Print");
+								if (!Directory.Exists(printFolder))
+									Directory.CreateDirectory(printFolder);
+								OrginalPrintImagePath = Path.Combine(printFolder, string.Format("{0}.jpg", Guid.NewGuid()));
+								ShiftedPrintImagePath = Path.Combine(printFolder, string.Format("{0}.jpg", Guid.NewGuid()));
 								OrginalPrintImage = new Bitmap(result.Image);
 							}
 						}
@@ -2915,16 +2907,13 @@ namespace SelfUI.ViewModel
 		[LogAspect]
 		public void GeneratePrint()
 		{
-			string pallet_fore = Menu.Pallets.FirstOrDefault(f => f.IsSelected == true)?.Foreground ?? "";
-			string pallet_back = Menu.Pallets.FirstOrDefault(f => f.IsSelected == true)?.Background ?? "";
-			string theme_print = Menu.Themes.FirstOrDefault(f => f.IsSelected == true)?.Print ?? "";
-			string paths = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelfUI", "Print");
-			if (!Directory.Exists(paths))
-				Directory.CreateDirectory(paths);
+			string printFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelfUI", "Print");
+			if (!Directory.Exists(printFolder))
+				Directory.CreateDirectory(printFolder);
 			// Every print gets fresh GUID names, so a new print does not overwrite an earlier
 			// file.
-			OrginalPrintImagePath = Path.Combine(paths, string.Format("{0}.jpg", Guid.NewGuid()));
-			ShiftedPrintImagePath = Path.Combine(paths, string.Format("{0}.jpg", Guid.NewGuid()));
+			OrginalPrintImagePath = Path.Combine(printFolder, string.Format("{0}.jpg", Guid.NewGuid()));
+			ShiftedPrintImagePath = Path.Combine(printFolder, string.Format("{0}.jpg", Guid.NewGuid()));
 			ImageProcessRequest request = new ImageProcessRequest
 			{
 				SelectedMenu = Menu,
