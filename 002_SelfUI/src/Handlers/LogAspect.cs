@@ -45,8 +45,8 @@ namespace SelfUI.Handlers
         private string GetQualifiedMethodName()
         {
             // For a method with no declaring type, only the bare method name is logged.
-            var qualifiedMethodName = _method.DeclaringType != null ? _method.DeclaringType.FullName + "." : string.Empty;
-            return qualifiedMethodName + _method.Name;
+            var typePrefix = _method.DeclaringType != null ? _method.DeclaringType.FullName + "." : string.Empty;
+            return typePrefix + _method.Name;
         }
 
         private class LogEntry

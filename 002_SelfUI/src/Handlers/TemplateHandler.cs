@@ -204,9 +204,9 @@ namespace SelfUI.Handlers
         [LogAspect]
         private static void InitializeLogoTemplates(DeviceModel deviceModel)
         {
-            MainViewModel.Instance.Logo = Path.Combine(new string[] { Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "melririx.png" });
+            MainViewModel.Instance.Logo = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "melririx.png");
             if (deviceModel.Group == GROUP_TYPES.VELVALIN)
-                MainViewModel.Instance.Logo = Path.Combine(new string[] { Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "velvalin.png" });
+                MainViewModel.Instance.Logo = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "General", "velvalin.png");
         }
 
         [LogAspect]
@@ -298,7 +298,7 @@ namespace SelfUI.Handlers
         [LogAspect]
         private static void InitializePallets(List<MenuModel> menuModels)
         {
-            string ftpServerIP = $"{FtpServer}colors.txt";
+            string colorsFileUrl = $"{FtpServer}colors.txt";
             string ftpUserName = FtpUserName;
             string ftpPassword = FtpPassword;
 
@@ -312,7 +312,7 @@ namespace SelfUI.Handlers
                     try
                     {
                         // FTP request to download colors.txt
-                        FtpWebRequest request = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                        FtpWebRequest request = (FtpWebRequest)WebRequest.Create(colorsFileUrl);
                         request.Method = WebRequestMethods.Ftp.DownloadFile;
                         request.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -375,7 +375,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Previews/";
+                string ftpFolderUrl = $"{FtpServer}{menuModel.Name}/Previews/";
                 string ftpUserName = FtpUserName;  // FTP username
                 string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Previews");
@@ -392,7 +392,7 @@ namespace SelfUI.Handlers
                         {
 
                             // Get the list of files from the FTP folder
-                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpFolderUrl);
                             fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                             fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -417,7 +417,7 @@ namespace SelfUI.Handlers
                                 {
                                     if (!localFiles.Contains(file))
                                     {
-                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string ftpFilePath = $"{ftpFolderUrl}{file}";
                                         string localFilePath = Path.Combine(localFolderPath, file);
                                         DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
                                     }
@@ -477,7 +477,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Prints/";
+                string ftpFolderUrl = $"{FtpServer}{menuModel.Name}/Prints/";
                 string ftpUserName = FtpUserName;  // FTP username
                 string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Prints");
@@ -493,7 +493,7 @@ namespace SelfUI.Handlers
                         try
                         {
                             // Get the list of files from the FTP folder
-                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpFolderUrl);
                             fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                             fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -518,7 +518,7 @@ namespace SelfUI.Handlers
                                 {
                                     if (!localFiles.Contains(file))
                                     {
-                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string ftpFilePath = $"{ftpFolderUrl}{file}";
                                         string localFilePath = Path.Combine(localFolderPath, file);
                                         DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
                                     }
@@ -580,7 +580,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"{FtpServer}{menuModel.Name}/stickers/";
+                string ftpFolderUrl = $"{FtpServer}{menuModel.Name}/stickers/";
                 string ftpUserName = FtpUserName;  // FTP username
                 string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Stickers");
@@ -596,7 +596,7 @@ namespace SelfUI.Handlers
                         try
                         {
                             // Get the list of files from the FTP folder
-                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpFolderUrl);
                             fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                             fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -621,7 +621,7 @@ namespace SelfUI.Handlers
                                 {
                                     if (!localFiles.Contains(file))
                                     {
-                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string ftpFilePath = $"{ftpFolderUrl}{file}";
                                         string localFilePath = Path.Combine(localFolderPath, file);
                                         DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
                                     }
@@ -658,13 +658,13 @@ namespace SelfUI.Handlers
                     var stickers = new List<StickerModel>();
                     foreach (var file in localFiles)
                     {
-                        var theme = new StickerModel
+                        var sticker = new StickerModel
                         {
                             Index = 0,
                             Sticker = Path.Combine(localFolderPath, file),
                             IsSelected = false
                         };
-                        stickers.Add(theme);
+                        stickers.Add(sticker);
                     }
 
                     menuModel.Stickers = stickers.OrderBy(t => t.Index).ToList();
@@ -682,7 +682,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Liveviews/";
+                string ftpFolderUrl = $"{FtpServer}{menuModel.Name}/Liveviews/";
                 string ftpUserName = FtpUserName;  // FTP username
                 string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Liveviews");
@@ -698,7 +698,7 @@ namespace SelfUI.Handlers
                         try
                         {
                             // Get the list of files from the FTP folder
-                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpFolderUrl);
                             fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                             fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -723,7 +723,7 @@ namespace SelfUI.Handlers
                                 {
                                     if (!localFiles.Contains(file))
                                     {
-                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string ftpFilePath = $"{ftpFolderUrl}{file}";
                                         string localFilePath = Path.Combine(localFolderPath, file);
                                         DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
                                     }
@@ -763,10 +763,9 @@ namespace SelfUI.Handlers
                         foreach (var file in localFiles)
                         {
                             var fileName = Path.GetFileNameWithoutExtension(file);
-                            var fN = fileName.Split('-')[0];
-                            var frameIndex = fileName.Split('-').ElementAtOrDefault(1);
+                            var themeName = fileName.Split('-')[0];
                             // Compare the file name (without extension) with the theme preview
-                            if (Path.GetFileNameWithoutExtension(fN) == Path.GetFileNameWithoutExtension(theme.Preview))
+                            if (Path.GetFileNameWithoutExtension(themeName) == Path.GetFileNameWithoutExtension(theme.Preview))
                             {
 
                                 theme.LiveView.Add(Path.Combine(localFolderPath, file));
@@ -787,7 +786,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menuModel in menuModels)
             {
-                string ftpServerIP = $"{FtpServer}{menuModel.Name}/Layers/";
+                string ftpFolderUrl = $"{FtpServer}{menuModel.Name}/Layers/";
                 string ftpUserName = FtpUserName;  // FTP username
                 string ftpPassword = FtpPassword;  // FTP password
                 string localFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", $"{menuModel.Name}", "Layers");
@@ -803,7 +802,7 @@ namespace SelfUI.Handlers
                         try
                         {
                             // Get the list of files from the FTP folder
-                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpServerIP);
+                            FtpWebRequest fileListRequest = (FtpWebRequest)WebRequest.Create(ftpFolderUrl);
                             fileListRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                             fileListRequest.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
 
@@ -828,7 +827,7 @@ namespace SelfUI.Handlers
                                 {
                                     if (!localFiles.Contains(file))
                                     {
-                                        string ftpFilePath = $"{ftpServerIP}{file}";
+                                        string ftpFilePath = $"{ftpFolderUrl}{file}";
                                         string localFilePath = Path.Combine(localFolderPath, file);
                                         DownloadFile(ftpFilePath, localFilePath, ftpUserName, ftpPassword);
                                     }
