@@ -126,17 +126,17 @@ namespace SelfUI.View
                         }
                     }
 
-                    System.Drawing.Imaging.ImageCodecInfo encoderSettings = null;
+                    System.Drawing.Imaging.ImageCodecInfo jpegEncoder = null;
                     System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                     foreach (System.Drawing.Imaging.ImageCodecInfo encoder in encoders)
                     {
                         if (encoder.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid)
-                            encoderSettings = encoder;
+                            jpegEncoder = encoder;
                     }
 
                     // Both branches rotate Kodak output the same way; they differ only in the JPEG
                     // quality setting.
-                    if (encoderSettings != null)
+                    if (jpegEncoder != null)
                     {
                         System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
                         System.Drawing.Imaging.EncoderParameters encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
@@ -148,7 +148,7 @@ namespace SelfUI.View
                         if (ViewModel.MainViewModel.Instance.Device.Printer.Type == Enums.PRINTER_TYPES.KODAK)
                             newImage.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
                         
-                        newImage.Save(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, encoderSettings, encoderParameters);
+                        newImage.Save(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, jpegEncoder, encoderParameters);
                     }
                     else
                     {
@@ -160,7 +160,7 @@ namespace SelfUI.View
                 }
 
                 // Menus not listed below keep false.
-                bool isLoveCard = false;
+                bool isCut = false;
                 switch (ViewModel.MainViewModel.Instance.Menu.Type)
                 {
                     case Enums.MENU_TYPES.POLACARD:
@@ -181,14 +181,14 @@ namespace SelfUI.View
                     case Enums.MENU_TYPES.SUPERMAN:
                     case Enums.MENU_TYPES.FOURCUT:
                     case Enums.MENU_TYPES.HEIDI:
-                        isLoveCard = false;
+                        isCut = false;
                         break;
                     case Enums.MENU_TYPES.PHOTOROLL:
                     case Enums.MENU_TYPES.RETROFILM:
                     case Enums.MENU_TYPES.LOVECARD:
                     case Enums.MENU_TYPES.BOOKMARK:
                     case Enums.MENU_TYPES.CHILDREN:
-                        isLoveCard = true;
+                        isCut = true;
                         break;
                 }
 
@@ -232,7 +232,7 @@ namespace SelfUI.View
                             if (ViewModel.MainViewModel.Instance.Device.Group == Enums.GROUP_TYPES.VELVALIN && ViewModel.MainViewModel.Instance.Menu.Type == Enums.MENU_TYPES.CINEDATE)
                                 copies += 1;
 
-                            Manager.DnpHandlers.DnpResult pr = Manager.DnpHandlers.DnpHandler.Print(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, copies, isLoveCard);
+                            Manager.DnpHandlers.DnpResult pr = Manager.DnpHandlers.DnpHandler.Print(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, copies, isCut);
                             // Only a successful print uploads and shows the printer popup; a
                             // failed one shows the error popup. Both advance the page, since the
                             // session is already closed.
@@ -308,7 +308,7 @@ namespace SelfUI.View
                             if (ViewModel.MainViewModel.Instance.Device.Group == Enums.GROUP_TYPES.VELVALIN && ViewModel.MainViewModel.Instance.Menu.Type == Enums.MENU_TYPES.CINEDATE)
                                 copies += 1;
 
-                            Manager.KodakHandlers.KodakResult pr = Manager.KodakHandlers.KodakHandler.Print(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, copies, isLoveCard);
+                            Manager.KodakHandlers.KodakResult pr = Manager.KodakHandlers.KodakHandler.Print(ViewModel.MainViewModel.Instance.ShiftedPrintImagePath, copies, isCut);
                             if (pr.Success)
                             {
                                 ViewModel.MainViewModel.Instance.BlurRadius = 10;

@@ -154,7 +154,7 @@ namespace SelfUI.View
 
                     // This flag is passed to the printer's Print call. Menu types not listed keep
                     // false.
-                    bool IsPolacard = false;
+                    bool isCut = false;
                     switch (MainViewModel.Instance.Menu.Type)
                     {
                         case MENU_TYPES.POLACARD:
@@ -175,14 +175,14 @@ namespace SelfUI.View
                         case MENU_TYPES.SUPERMAN:
                         case MENU_TYPES.FOURCUT:
                         case MENU_TYPES.HEIDI:
-                            IsPolacard = false;
+                            isCut = false;
                             break;
                         case MENU_TYPES.PHOTOROLL:
                         case MENU_TYPES.RETROFILM:
                         case MENU_TYPES.LOVECARD:
                         case MENU_TYPES.BOOKMARK:
                         case MENU_TYPES.CHILDREN:
-                            IsPolacard = true;
+                            isCut = true;
                             break;
                     }
 
@@ -193,16 +193,16 @@ namespace SelfUI.View
                             if (checkResult.Success)
                             {
                                 int count = checkResult.Count;
-                                int waitCount = 0;
+                                int retryAttempts = 0;
                                 // A zero count is rechecked up to three more times, stopping at
                                 // the first failed check. A count still at 0 does not stop
                                 // printing; it only skips the paper update.
-                                while (count == 0 && waitCount < 3)
+                                while (count == 0 && retryAttempts < 3)
                                 {
-                                    waitCount++;
-                                    DnpResult checkResult2 = DnpHandler.Check();
-                                    if (checkResult2.Success)
-                                        count = checkResult2.Count;
+                                    retryAttempts++;
+                                    DnpResult recheckResult = DnpHandler.Check();
+                                    if (recheckResult.Success)
+                                        count = recheckResult.Count;
                                     else
                                         break;
                                 }
@@ -230,7 +230,7 @@ namespace SelfUI.View
 
                                 // If the print fails, the error is logged and shown, and the page
                                 // moves on as after a print, since the session is already closed.
-                                DnpResult printResult = DnpHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, IsPolacard);
+                                DnpResult printResult = DnpHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, isCut);
                                 if (printResult.Success)
                                 {
                                     MainViewModel.Instance.BlurRadius = 10;
@@ -270,17 +270,17 @@ namespace SelfUI.View
                         case Enums.PRINTER_TYPES.KODAK:
                             // This branch mirrors the DNP branch step for step, so a change to one
                             // should be matched in the other.
-                            KodakResult checkResult3 = KodakHandler.Check();
-                            if (checkResult3.Success)
+                            KodakResult kodakCheckResult = KodakHandler.Check();
+                            if (kodakCheckResult.Success)
                             {
-                                int count = checkResult3.Count;
-                                int waitCount = 0;
-                                while (count == 0 && waitCount < 3)
+                                int count = kodakCheckResult.Count;
+                                int retryAttempts = 0;
+                                while (count == 0 && retryAttempts < 3)
                                 {
-                                    waitCount++;
-                                    KodakResult checkResult4 = KodakHandler.Check();
-                                    if (checkResult4.Success)
-                                        count = checkResult4.Count;
+                                    retryAttempts++;
+                                    KodakResult recheckResult = KodakHandler.Check();
+                                    if (recheckResult.Success)
+                                        count = recheckResult.Count;
                                     else
                                         break;
                                 }
@@ -298,7 +298,7 @@ namespace SelfUI.View
                                 if (MainViewModel.Instance.Device.Group == GROUP_TYPES.VELVALIN && MainViewModel.Instance.Menu.Type == MENU_TYPES.CINEDATE)
                                     printCount++;
 
-                                KodakResult printResult = KodakHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, IsPolacard);
+                                KodakResult printResult = KodakHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, isCut);
                                 if (printResult.Success)
                                 {
                                     MainViewModel.Instance.BlurRadius = 10;
@@ -321,9 +321,9 @@ namespace SelfUI.View
                             {
                                 MainViewModel.Instance.BlurRadius = 10;
                                 MainViewModel.Instance.IsRemainTimeEnable = false;
-                                LogHandler.Log("Kodak Printer Hata: " + checkResult3.Message, true);
+                                LogHandler.Log("Kodak Printer Hata: " + kodakCheckResult.Message, true);
 
-                                ErrorPopup KodakResultPopUp = new ErrorPopup(checkResult3.Message, 60);
+                                ErrorPopup KodakResultPopUp = new ErrorPopup(kodakCheckResult.Message, 60);
                                 KodakResultPopUp.ShowDialog();
 
                                 MainViewModel.Instance.BlurRadius = 0;

@@ -29,8 +29,7 @@ namespace SelfUI.View
             // The await resumes on the UI thread, so the main window is created there.
             // LoadDatabase catches all its own exceptions, so the main page opens even when device
             // setup fails.
-            var pageM = new MainPage();
-            pageM.Show();
+            new MainPage().Show();
             Close();
         }
 

@@ -1,5 +1,4 @@
 using System;
-using MethodDecorator.Fody.Interfaces;
 using SelfUI.Enums;
 using SelfUI.Handlers;
 using SelfUI.Utilities;

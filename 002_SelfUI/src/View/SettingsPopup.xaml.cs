@@ -1,5 +1,4 @@
 using AutoUpdaterDotNET;
-using MethodDecorator.Fody.Interfaces;
 using SelfUI.Handlers;
 using SelfUI.ViewModel;
 using System;
